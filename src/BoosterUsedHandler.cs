@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Raised when a booster is used.
+/// </summary>
+public delegate void BoosterUsedHandler(Booster booster);

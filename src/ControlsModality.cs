@@ -1,0 +1,8 @@
+/// <summary>
+/// Which input scheme the player is currently using.
+/// </summary>
+public enum ControlsModality
+{
+    KeyboardMouse,
+    Gamepad
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised when the level goal is reached.
+/// </summary>
+public delegate void LevelGoalReachedHandler();

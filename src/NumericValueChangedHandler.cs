@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised when a numeric value changes, passing the new value.
+/// </summary>
+public delegate void NumericValueChangedHandler(Numeric numeric, int value);

@@ -1,0 +1,9 @@
+/// <summary>
+/// Reason a player died; None means no death.
+/// </summary>
+public enum PlayerCauseOfDeath
+{
+    None,
+    OutOfBounds,
+    Laser
+}
