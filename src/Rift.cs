@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public delegate void RiftCrossedHandler( Rift rift, RiftCrosser crosser, Dimension fromDimension, Dimension toDimension );
-
 /// <summary>
 /// A disk portal that renders the opposite dimension and moves crossers into it when they pass from
 /// front to back through its radius.

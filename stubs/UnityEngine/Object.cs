@@ -128,7 +128,7 @@ namespace UnityEngine
                 bool isEngine = type.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || (!isEngine && !field.IsPublic) || field.IsInitOnly)
+                    if (field.IsNotSerialized || (!isEngine && !field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly)
                     {
                         continue;
                     }
@@ -337,6 +337,11 @@ namespace UnityEngine
         public Type m_Type0;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute
+    {
     }
 
     [AttributeUsage(AttributeTargets.Class)]

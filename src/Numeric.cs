@@ -1,0 +1,6 @@
+/// <summary>
+/// A numeric value named by the NumericValue* delegates.
+/// </summary>
+public class Numeric
+{
+}
