@@ -13,7 +13,27 @@ namespace UnityEngine
         [NonSerialized] internal bool _destroyed;
         [NonSerialized] string _name = string.Empty;
 
-        public string name { get { return _name; } set { _name = value ?? string.Empty; } }
+        /// <summary>A component's name is its GameObject's.</summary>
+        public string name
+        {
+            get
+            {
+                var component = this as Component;
+                return component != null && component._gameObject != null ? component._gameObject.name : _name;
+            }
+            set
+            {
+                var component = this as Component;
+                if (component != null && component._gameObject != null)
+                {
+                    component._gameObject.name = value;
+                }
+                else
+                {
+                    _name = value ?? string.Empty;
+                }
+            }
+        }
         public HideFlags hideFlags { get; set; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
