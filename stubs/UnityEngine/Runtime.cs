@@ -37,13 +37,14 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<string> _held = new HashSet<string>();
+        static HashSet<string> _frameHeld = new HashSet<string>();
         static HashSet<string> _previous = new HashSet<string>();
         static HashSet<string> _down = new HashSet<string>();
         internal static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
 
-        public static bool GetKey(string name) { return _held.Contains(name); }
+        public static bool GetKey(string name) { return _frameHeld.Contains(name); }
         public static bool GetKeyDown(string name) { return _down.Contains(name); }
         public static bool GetKeyDown(KeyCode key) { return GetKeyDown(key == KeyCode.Mouse0 ? "mouse 0" : key == KeyCode.Mouse1 ? "mouse 1" : key.ToString().ToLowerInvariant()); }
 
@@ -65,12 +66,19 @@ namespace UnityEngine
             }
         }
 
-        internal static void BeginFrame() { _down = new HashSet<string>(_held.Except(_previous)); }
-        internal static void EndFrame() { _previous = new HashSet<string>(_held); }
+        /// <summary>Keys read as the host held them when the frame began.</summary>
+        internal static void BeginFrame()
+        {
+            _frameHeld = new HashSet<string>(_held);
+            _down = new HashSet<string>(_frameHeld.Except(_previous));
+        }
+
+        internal static void EndFrame() { _previous = _frameHeld; }
 
         internal static void Reset()
         {
             _held.Clear();
+            _frameHeld.Clear();
             _previous.Clear();
             _down.Clear();
             _axes.Clear();

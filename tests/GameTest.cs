@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test runs in a temporary working folder of its own (the settings file and PlayerPrefs live
+/// there) on a reset engine, and starts the game through the example's scenes.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    readonly string _previousFolder;
+    readonly string _folder;
+
+    protected GameTest()
+    {
+        _previousFolder = Directory.GetCurrentDirectory();
+        _folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(_folder);
+        Directory.SetCurrentDirectory(_folder);
+        Host.Reset();
+        Controls.IsDrunk = false;
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        Directory.SetCurrentDirectory(_previousFolder);
+        Directory.Delete(_folder, true);
+    }
+
+    protected static void Frames(float seconds)
+    {
+        Host.Frames((int)Math.Round(seconds / Host.FrameLength));
+    }
+
+    /// <summary>
+    /// Starts from the first scene and runs until the home page is shown.
+    /// </summary>
+    protected static void StartToHome()
+    {
+        Driver.Start();
+        Assert.True(Driver.RunUntilHome());
+    }
+
+    /// <summary>
+    /// From the home page, goes to the level as the game does and runs until the player has control.
+    /// </summary>
+    protected static Level EnterLevel(string levelName)
+    {
+        StartToHome();
+        Game.Instance.GoToLevel(levelName);
+        Assert.True(Host.RunUntil(() => Level.Instance != null && Level.Instance.State == LevelState.Started && Player.Instance.HasMoveControl, 1000));
+        Assert.Equal(levelName, Level.Instance.LevelName);
+        return Level.Instance;
+    }
+}

@@ -1,0 +1,107 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The settings file Game loads at its ConfigPath, and the UJeli tree it is written in.
+/// </summary>
+public class SettingsTests : GameTest
+{
+    static string Edit(string text, string line, string replacement)
+    {
+        Assert.Contains(line, text);
+        return text.Replace(line, replacement);
+    }
+
+    [Fact]
+    public void FirstLoadWritesTheDefaults()
+    {
+        Driver.Start();
+
+        Assert.Equal("Parallax.ini", Game.Instance.ConfigPath);
+        UJeli file = UJeli.Load(Game.Instance.ConfigPath);
+        Assert.Equal(0.6f, file["Audio"]["MusicVolume"].FloatValue);
+        Assert.Equal("w", file["Controls"]["KeyboardMouse"]["MoveForward"].Value);
+        Assert.Equal("2+", file["Controls"]["Gamepad"]["MoveForward"].Value);
+        Assert.Equal(1920, file["Video"]["Resolution"]["Width"].IntValue);
+        Assert.Equal("English", file["UI"]["Language"].Value);
+    }
+
+    [Fact]
+    public void EditedValuesLoadBackAndMissingOptionalKeysKeepTheirDefaults()
+    {
+        Driver.Start();
+        string text = File.ReadAllText("Parallax.ini");
+        text = Edit(text, "MusicVolume = 0.6", "MusicVolume = 0.25");
+        text = Edit(text, "Language = English", "Language = Dutch");
+        text = Edit(text, "MoveForward = 2+", "MoveForward = 3-");
+        text = Edit(text, "\t\tFieldOfView = 70\n", "");
+        text = Edit(text, "\t\tDeadZone = 0.2\n", "");
+        text = Edit(text, "\tSpeedrunner = False\n", "");
+        File.WriteAllText("Parallax.ini", text);
+
+        Driver.Start();
+
+        GameConfig config = Game.Instance.Config;
+        Assert.Equal(0.25f, config.Audio.MusicVolume);
+        Assert.Equal("Dutch", config.UI.Language);
+        Assert.Equal(3, config.Controls.Gamepad.MoveForward.Index);
+        Assert.Equal(-1, config.Controls.Gamepad.MoveForward.Direction);
+        Assert.Equal(70f, config.Video.Advanced.FieldOfView);
+        Assert.Equal(0.2f, config.Controls.Gamepad.DeadZone);
+        Assert.False(config.Gameplay.Speedrunner);
+    }
+
+    [Fact]
+    public void AFileMissingARequiredKeyIsRewrittenKeepingWhatLoadedBeforeIt()
+    {
+        Driver.Start();
+        string text = File.ReadAllText("Parallax.ini");
+        text = Edit(text, "MusicVolume = 0.6", "MusicVolume = 0.25");
+        text = Edit(text, "MoveForward = w", "MoveForward = up");
+        text = Edit(text, "\tAutoJump = False\n", "");
+        text = Edit(text, "Language = English", "Language = Dutch");
+        File.WriteAllText("Parallax.ini", text);
+
+        Driver.Start();
+
+        GameConfig config = Game.Instance.Config;
+        Assert.Equal(0.25f, config.Audio.MusicVolume);
+        Assert.Equal("up", config.Controls.KeyboardMouse.MoveForward);
+        Assert.Equal("English", config.UI.Language);
+        UJeli rewritten = UJeli.Load("Parallax.ini");
+        Assert.Equal("False", rewritten["Gameplay"]["AutoJump"].Value);
+        Assert.Equal("up", rewritten["Controls"]["KeyboardMouse"]["MoveForward"].Value);
+    }
+
+    [Fact]
+    public void UJeliParsesNestedSectionsCommentsBlankLinesAndSplitsAtTheFirstEquals()
+    {
+        UJeli tree = UJeli.Parse("Top\n\t// a comment\n\tInner\n\n\t\tkey = b = c\n\t\tflag\n\tnext = 2\nSecond = x\n");
+
+        Assert.Equal(new[] { "Top", "Second" }, tree.ChildNames);
+        Assert.Equal(new[] { "Inner", "next" }, tree["Top"].ChildNames);
+        Assert.Equal("b = c", tree["Top"]["Inner"]["key"].Value);
+        Assert.True(tree["Top"]["Inner"].HasChild("flag"));
+        Assert.Equal(2, tree["Top"]["next"].IntValue);
+        Assert.Equal("x", tree["Second"].Value);
+    }
+
+    [Fact]
+    public void UJeliWriteThenParseGivesTheSameTree()
+    {
+        var tree = new UJeli();
+        UJeli section = tree.AddChild("Section");
+        section.AddChild("Colour", new Color(0.5f, 0.25f, 1f));
+        section.AddChild("Position", new Vector3(1, 2, 3)).AddChild("Nested", "deep");
+        tree.AddChild("Flag", true);
+
+        UJeli parsed = UJeli.Parse(tree.ToString());
+
+        Assert.Equal(tree.ToString(), parsed.ToString());
+        Assert.Equal(new Color(0.5f, 0.25f, 1f), parsed["Section"]["Colour"].ColorValue);
+        Assert.Equal(new Vector3(1, 2, 3), parsed["Section"]["Position"].Vector3Value);
+        Assert.Equal("deep", parsed["Section"]["Position"]["Nested"].Value);
+        Assert.True(parsed["Flag"].BoolValue);
+    }
+}
