@@ -24,11 +24,16 @@ public abstract class GameTest : IDisposable
         Controls.IsDrunk = false;
     }
 
+    /// <summary>
+    /// Whatever the game threw during the test, the engine logged; none is expected.
+    /// </summary>
     public void Dispose()
     {
+        string[] errors = Host.Errors.ToArray();
         Host.Reset();
         Directory.SetCurrentDirectory(_previousFolder);
         Directory.Delete(_folder, true);
+        Assert.Empty(errors);
     }
 
     protected static void Frames(float seconds)

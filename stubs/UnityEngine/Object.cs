@@ -148,7 +148,7 @@ namespace UnityEngine
                 bool isEngine = type.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || (!isEngine && !field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || (!isEngine && !field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) || field.IsInitOnly)
                     {
                         continue;
                     }
