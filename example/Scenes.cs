@@ -360,6 +360,7 @@ public static class Scenes
         level.HudPrefab = Host.Prefab("hud");
         level.BackgroundPrefab = Host.Prefab("background");
         level.BackgroundOffset = new Vector3(0, -20, 40);
+        level.BackgroundFarnessOverride = 0.5f;
 
         GameObject spawn = Node("spawn", null, Vector3.zero, PositiveLayer);
         spawn.AddComponent<LevelSpawn>().PlayerPrefab = Host.Prefab("player");
