@@ -24,8 +24,7 @@ namespace UnityEngine
         List<AnimationClip> _clips = new List<AnimationClip>();
         List<string> _clipNames = new List<string>();
 
-        /// <summary>The state last played or cross-faded to.</summary>
-        public string LastPlayed { get; private set; }
+        [NonSerialized] string _lastPlayed;
 
         Dictionary<string, AnimationState> States
         {
@@ -62,20 +61,20 @@ namespace UnityEngine
                 return false;
             }
 
-            LastPlayed = name;
+            _lastPlayed = name;
             return true;
         }
 
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }
-        public bool IsPlaying(string name) { return LastPlayed == name; }
+        /// <summary>Whether the state was the last played or cross-faded to.</summary>
+        public bool IsPlaying(string name) { return _lastPlayed == name; }
     }
 
     public struct AnimatorTransitionInfo
     {
         public float normalizedTime { get; internal set; }
         public int userNameHash { get; internal set; }
-        public int nameHash { get; internal set; }
     }
 
     public class Animator : Behaviour
@@ -83,13 +82,6 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
 
         public void SetBool(int id, bool value) { _bools[id] = value; }
-        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-
-        public bool GetBool(int id)
-        {
-            bool value;
-            return _bools.TryGetValue(id, out value) && value;
-        }
 
         /// <summary>No transitions play here, so this reports none.</summary>
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return new AnimatorTransitionInfo(); }
@@ -122,11 +114,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys.OrderBy(k => k.time).ToArray(); }
 
         public Keyframe[] keys { get; set; }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
 
         /// <summary>Linear between the keys, held at the first and last values beyond them.</summary>
         public float Evaluate(float time)

@@ -27,7 +27,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; }
         public float pitch { get; set; }
-        public bool loop { get; set; }
 
         public bool isPlaying
         {
@@ -38,7 +37,7 @@ namespace UnityEngine
                     return false;
                 }
 
-                return loop || Time._unscaledTime - _startTime < clip.length;
+                return Time._unscaledTime - _startTime < clip.length;
             }
         }
 
@@ -46,7 +45,6 @@ namespace UnityEngine
 
         public void Play() { _startTime = Time._unscaledTime; }
         public void PlayDelayed(float delay) { _startTime = Time._unscaledTime + delay; }
-        public void Stop() { _startTime = double.NaN; }
 
         /// <summary>Plays the clip from a "One shot audio" object at the point, destroyed after the clip's length.</summary>
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)

@@ -37,7 +37,6 @@ namespace UnityEngine
         public Transform transform { get { return _transform; } }
         public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return _activeSelf; } }
-        public bool isStatic { get; set; }
 
         public bool activeInHierarchy
         {
@@ -59,11 +58,6 @@ namespace UnityEngine
         internal bool IsLive { get { return !_isPrefab && !_destroyed; } }
 
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Collider collider { get { return GetComponent<Collider>(); } }
-        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
 
         public void SetActive(bool value)
         {
@@ -170,15 +164,12 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { return _transform.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return _transform.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _transform.GetComponentsInChildren<T>(includeInactive); }
-        public T[] GetComponents<T>() { return _components.OfType<T>().ToArray(); }
 
         #endregion
 
         #region Messages
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 
         /// <summary>
         /// Calls the named method, at any access level, on every MonoBehaviour of this object: with
@@ -250,7 +241,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject.transform; } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
 
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
@@ -261,7 +251,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return transform.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return transform.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return transform.GetComponentsInChildren<T>(includeInactive); }
@@ -279,9 +268,6 @@ namespace UnityEngine
 
             return default(T);
         }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { _gameObject.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, null, options); }
 
         /// <summary>Ends the component: OnDisable and OnDestroy where they are due.</summary>
         internal virtual void Dispose()
@@ -319,8 +305,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled { get { return _enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -349,8 +333,6 @@ namespace UnityEngine
 
         public void StopCoroutine(string methodName) { Host.StopCoroutines(this, methodName); }
         public void StopAllCoroutines() { Host.StopCoroutines(this, null); }
-
-        public static void print(object message) { Console.WriteLine(message); }
 
         internal override void Dispose()
         {

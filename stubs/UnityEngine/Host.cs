@@ -37,7 +37,6 @@ namespace UnityEngine
         #region Scenes and prefabs
 
         public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
-        public static bool HasScene(string name) { return _scenes.ContainsKey(name); }
 
         /// <summary>Builds a prefab outside any scene and registers it for Resources.Load by name.</summary>
         public static GameObject RegisterPrefab(string name, Func<GameObject> build)
@@ -93,7 +92,7 @@ namespace UnityEngine
                 Application.loadedLevelName = name;
             }
 
-            BeginBuild(false);
+            BeginBuild();
             try
             {
                 _scenes[name]();
@@ -104,7 +103,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void BeginBuild(bool prefab)
+        internal static void BeginBuild()
         {
             _buildDepth++;
         }

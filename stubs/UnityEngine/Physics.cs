@@ -117,7 +117,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public struct ContactPoint
@@ -130,7 +129,6 @@ namespace UnityEngine
     {
         public ContactPoint[] contacts { get; internal set; }
         public Collider collider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
     }
 
     public class Rigidbody : Component
@@ -144,23 +142,11 @@ namespace UnityEngine
 
         public Rigidbody() { mass = 1f; }
 
+        /// <summary>A force, applied as acceleration force / mass over the next physics step.</summary>
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            if (mode == ForceMode.Force)
-            {
-                _force += force;
-            }
-            else if (mode == ForceMode.Acceleration)
-            {
-                _force += force * mass;
-            }
-            else
-            {
-                velocity += mode == ForceMode.Impulse ? force / mass : force;
-            }
+            _force += force;
         }
-
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
     }
 
     public static class Physics
@@ -220,8 +206,6 @@ namespace UnityEngine
                 _ignored.Remove(Pair(a, b));
             }
         }
-
-        public static bool GetIgnoreCollision(Collider a, Collider b) { return _ignored.Contains(Pair(a, b)); }
 
         static KeyValuePair<Collider, Collider> Pair(Collider a, Collider b)
         {

@@ -114,7 +114,6 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
 
         public Shader shader { get; set; }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         public void SetColor(string name, Color value) { _values[name] = value; }
         public void SetFloat(string name, float value) { _values[name] = value; }
@@ -124,7 +123,6 @@ namespace UnityEngine
         public float GetFloat(string name) { return Get<float>(name); }
         public Vector4 GetVector(string name) { return Get<Vector4>(name); }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
-        public bool HasProperty(string name) { return _values.ContainsKey(name); }
 
         T Get<T>(string name)
         {
@@ -228,7 +226,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     public class Renderer : Component

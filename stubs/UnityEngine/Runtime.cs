@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get { return (float)_time; } }
-        public static float unscaledTime { get { return (float)_unscaledTime; } }
         public static float timeScale { get; set; }
         public static int frameCount { get; internal set; }
 
@@ -114,7 +113,6 @@ namespace UnityEngine
         internal bool _additive;
 
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public static class Application
@@ -122,7 +120,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "Data"); } }
         public static string loadedLevelName { get; internal set; }
-        public static bool isPlaying { get { return true; } }
 
         /// <summary>Loads the scene at the end of the frame, dropping every object not kept by DontDestroyOnLoad.</summary>
         public static void LoadLevel(string name) { Host.QueueLoad(name, false); }
@@ -218,8 +215,6 @@ namespace UnityEngine
             return value == null ? defaultValue : int.Parse(value, CultureInfo.InvariantCulture);
         }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
-
         public static float GetFloat(string key, float defaultValue)
         {
             string value = Get(key, 'f');
@@ -228,7 +223,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
 
         /// <summary>Forgets what was read, so the next access reads the working folder's file again.</summary>
         internal static void Reset() { _values = null; }
@@ -254,11 +248,6 @@ namespace UnityEngine
                     new Resolution { width = 1280, height = 720, refreshRate = 60 }
                 };
             }
-        }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
         }
 
         static Screen() { Reset(); }
@@ -301,11 +290,5 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static bool supportsImageEffects { get { return true; } }
-    }
-
-    public static class Debug
-    {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogError(object message) { Host.LogError(Convert.ToString(message)); }
     }
 }

@@ -135,8 +135,6 @@ namespace UnityEngine
             return current;
         }
 
-        public Transform Find(string name) { return FindChild(name); }
-
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t._parent)
@@ -187,9 +185,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchoredPosition { get; set; }
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
-        public Vector2 pivot { get; set; }
 
         /// <summary>The rectangle of sizeDelta around the pivot at the centre.</summary>
         public Rect rect { get { return new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y); } }

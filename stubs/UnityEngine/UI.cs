@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
-        public void RemoveAllListeners() { _listeners.Clear(); }
 
         public void Invoke()
         {
@@ -163,7 +162,6 @@ namespace UnityEngine.UI
         [NonSerialized] ToggleEvent _onValueChanged = new ToggleEvent();
 
         public ToggleEvent onValueChanged { get { return _onValueChanged; } set { _onValueChanged = value; } }
-        public bool isOn { get; set; }
     }
 
     public class CanvasScaler : UIBehaviour
