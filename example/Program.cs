@@ -151,18 +151,19 @@ public static class Driver
         string hint = hud != null && hud.Instructions.gameObject.activeSelf ? hud.Instructions.GetComponentInChildren<Text>().text : "-";
         Soften soften = Camera.main != null ? Camera.main.GetComponent<Soften>() : null;
 
-        string text = string.Format(CultureInfo.InvariantCulture, "frame={0} scene={1} page={2} dialog=\"{3}\"",
-            Time.frameCount, Application.loadedLevelName, menu != null && menu.IsShowing ? menu.CurrentPageID : "-", dialog);
+        string text = string.Format(CultureInfo.InvariantCulture, "frame={0} scene={1} page={2} dialog=\"{3}\" wipe={4:0.00}{5}",
+            Time.frameCount, Application.loadedLevelName, menu != null && menu.IsShowing ? menu.CurrentPageID : "-", dialog,
+            Wiper.Instance.Openness, Game.Instance.transform.FindChild("loading_screen").gameObject.activeSelf ? " loading" : "");
 
         if (level != null)
         {
-            text += string.Format(CultureInfo.InvariantCulture, " level={0}", level.State);
+            text += string.Format(CultureInfo.InvariantCulture, " level={0} speedrun={1:0.00}", level.State, Level.SpeedrunTime);
         }
 
         if (player != null)
         {
-            text += string.Format(CultureInfo.InvariantCulture, " pos={0} life={1} dim={2}",
-                player.transform.position, player.LifeState, player.GetDimension());
+            text += string.Format(CultureInfo.InvariantCulture, " pos={0} life={1} dim={2} grounded={3}",
+                player.transform.position, player.LifeState, player.GetDimension(), player.IsGrounded);
         }
 
         if (level != null && level.Statistics != null)
@@ -170,6 +171,12 @@ public static class Driver
             LevelStatistics statistics = level.Statistics;
             text += string.Format(CultureInfo.InvariantCulture, " hint=\"{0}\" deaths={1} activations={2} crossings={3} boosts={4} busy={5}",
                 hint, statistics.NumDeaths, statistics.NumTerminalActivations, statistics.NumRiftCrossings, statistics.NumBoosts, Terminal.IsNetworkBusy);
+        }
+
+        if (hud != null)
+        {
+            text += string.Format(CultureInfo.InvariantCulture, " crosshair={0} actions=\"{1}\"",
+                hud.Crosshair.gameObject.activeSelf, hud.ActionsWidget.activeSelf ? hud.ActionsText.text : "-");
         }
 
         text += string.Format(CultureInfo.InvariantCulture, " completed={0} soften={1:0.00} music={2:0.00}",
