@@ -179,8 +179,8 @@ public static class Driver
                 hud.Crosshair.gameObject.activeSelf, hud.ActionsWidget.activeSelf ? hud.ActionsText.text : "-");
         }
 
-        text += string.Format(CultureInfo.InvariantCulture, " completed={0} soften={1:0.00} music={2:0.00}",
-            Game.Instance.PlayerProfile.HighestCompletedLevelIndex,
+        text += string.Format(CultureInfo.InvariantCulture, " completed={0} perfect={1} soften={2:0.00} music={3:0.00}",
+            Game.Instance.PlayerProfile.HighestCompletedLevelIndex, Game.Instance.PlayerProfile.NumPerfectLevels,
             soften != null ? soften.Intensity : 0,
             MusicManager.Instance != null ? MusicManager.Instance.audio.volume : 0);
 
