@@ -201,6 +201,9 @@ public class LevelTests : GameTest
         HUD hud = HUD.Instance;
         System.Func<string> hint = () => hud.Instructions.gameObject.activeSelf ? hud.Instructions.GetComponentInChildren<UnityEngine.UI.Text>().text : null;
         Assert.Equal("0 / 0", hud.ActionsText.text);
+        Host.SetAxis("Mouse X", 0.01f);
+        Host.Frame();
+        Host.SetAxis("Mouse X", 0f);
 
         Assert.True(Host.RunUntil(() => hint() == "Look:  Mouse", 300));
         Host.SetAxis("Mouse X", 2f);
@@ -222,9 +225,9 @@ public class LevelTests : GameTest
 
         Assert.True(Host.RunUntil(() => hint() == "Jump:  SPACE", 200));
         Host.Frames(130);
-        Driver.Hold(25, "up");
+        Driver.Hold(20, "up");
         Driver.Hold(10, "up", "space");
-        Driver.Hold(8, "up");
+        Driver.Hold(5, "up");
 
         Assert.True(Host.RunUntil(() => hint() == "Pause:  Esc", 100));
     }
