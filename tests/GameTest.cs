@@ -42,6 +42,25 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
+    /// Starts once to write the defaults, edits the file (pairs of line and replacement), and starts
+    /// again with it.
+    /// </summary>
+    protected static GameConfig StartWithEdits(params string[] edits)
+    {
+        Driver.Start();
+        string text = File.ReadAllText("Parallax.ini");
+        for (int i = 0; i < edits.Length; i += 2)
+        {
+            Assert.Contains(edits[i], text);
+            text = text.Replace(edits[i], edits[i + 1]);
+        }
+
+        File.WriteAllText("Parallax.ini", text);
+        Driver.Start();
+        return Game.Instance.Config;
+    }
+
+    /// <summary>
     /// Starts from the first scene and runs until the home page is shown.
     /// </summary>
     protected static void StartToHome()

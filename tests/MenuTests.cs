@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -35,11 +34,8 @@ public class MenuTests : GameTest
     [Fact]
     public void TheSettingsFileIsAppliedAtTheStart()
     {
-        Driver.Start();
-        string text = File.ReadAllText("Parallax.ini").Replace("FieldOfView = 70", "FieldOfView = 90").Replace("ColorSchemeIndex = 1", "ColorSchemeIndex = 0");
-        File.WriteAllText("Parallax.ini", text);
-
-        StartToHome();
+        StartWithEdits("FieldOfView = 70", "FieldOfView = 90", "ColorSchemeIndex = 1", "ColorSchemeIndex = 0");
+        Assert.True(Driver.RunUntilHome());
 
         Assert.Equal(90f, Camera.main.fieldOfView);
         Assert.Same(Camera.main.GetComponent<ColorManager>().ColorSchemes[0], ColorManager.Instance.ActiveColorScheme);

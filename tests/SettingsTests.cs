@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -7,12 +6,6 @@ using Xunit;
 /// </summary>
 public class SettingsTests : GameTest
 {
-    static string Edit(string text, string line, string replacement)
-    {
-        Assert.Contains(line, text);
-        return text.Replace(line, replacement);
-    }
-
     [Fact]
     public void FirstLoadWritesTheDefaults()
     {
@@ -30,19 +23,14 @@ public class SettingsTests : GameTest
     [Fact]
     public void EditedValuesLoadBackAndMissingOptionalKeysKeepTheirDefaults()
     {
-        Driver.Start();
-        string text = File.ReadAllText("Parallax.ini");
-        text = Edit(text, "MusicVolume = 0.6", "MusicVolume = 0.25");
-        text = Edit(text, "Language = English", "Language = Dutch");
-        text = Edit(text, "MoveForward = 2+", "MoveForward = 3-");
-        text = Edit(text, "\t\tFieldOfView = 70\n", "");
-        text = Edit(text, "\t\tDeadZone = 0.2\n", "");
-        text = Edit(text, "\tSpeedrunner = False\n", "");
-        File.WriteAllText("Parallax.ini", text);
+        GameConfig config = StartWithEdits(
+            "MusicVolume = 0.6", "MusicVolume = 0.25",
+            "Language = English", "Language = Dutch",
+            "MoveForward = 2+", "MoveForward = 3-",
+            "\t\tFieldOfView = 70\n", "",
+            "\t\tDeadZone = 0.2\n", "",
+            "\tSpeedrunner = False\n", "");
 
-        Driver.Start();
-
-        GameConfig config = Game.Instance.Config;
         Assert.Equal(0.25f, config.Audio.MusicVolume);
         Assert.Equal("Dutch", config.UI.Language);
         Assert.Equal(3, config.Controls.Gamepad.MoveForward.Index);
@@ -55,17 +43,12 @@ public class SettingsTests : GameTest
     [Fact]
     public void AFileMissingARequiredKeyIsRewrittenKeepingWhatLoadedBeforeIt()
     {
-        Driver.Start();
-        string text = File.ReadAllText("Parallax.ini");
-        text = Edit(text, "MusicVolume = 0.6", "MusicVolume = 0.25");
-        text = Edit(text, "MoveForward = w", "MoveForward = up");
-        text = Edit(text, "\tAutoJump = False\n", "");
-        text = Edit(text, "Language = English", "Language = Dutch");
-        File.WriteAllText("Parallax.ini", text);
+        GameConfig config = StartWithEdits(
+            "MusicVolume = 0.6", "MusicVolume = 0.25",
+            "MoveForward = w", "MoveForward = up",
+            "\tAutoJump = False\n", "",
+            "Language = English", "Language = Dutch");
 
-        Driver.Start();
-
-        GameConfig config = Game.Instance.Config;
         Assert.Equal(0.25f, config.Audio.MusicVolume);
         Assert.Equal("up", config.Controls.KeyboardMouse.MoveForward);
         Assert.Equal("English", config.UI.Language);
