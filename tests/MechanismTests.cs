@@ -32,10 +32,12 @@ public class MechanismTests : GameTest
         Assert.True(terminal.Openness > 0.1f);
         Assert.Equal("Use:  Left Mouse Button", HUD.Instance.Instructions.GetComponentInChildren<UnityEngine.UI.Text>().text);
 
+        Game.Instance.Config.Gameplay.ShowActions = true;
         Driver.Hold(1, "mouse 0");
         Assert.Equal(1, level.Statistics.NumTerminalActivations);
         Assert.True(Terminal.IsNetworkBusy);
         Host.Frame();
+        Assert.Equal("1 / 1", HUD.Instance.ActionsText.text);
         Assert.NotEqual(Quaternion.identity, HUD.Instance.Crosshair.transform.localRotation);
 
         Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Pulse>().Length == 2, 60));
