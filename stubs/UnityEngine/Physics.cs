@@ -220,6 +220,7 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             Collider[] colliders = LiveColliders().Where(c => !c.isTrigger).ToArray();
+            Dictionary<Collider, Rigidbody> bodies = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
             var touching = new HashSet<KeyValuePair<Collider, Collider>>();
             var enters = new List<Tuple<Collider, Collider, Vector3>>();
             foreach (Rigidbody body in Host.LiveObjects.Where(go => go.activeInHierarchy).SelectMany(go => go._components.OfType<Rigidbody>()).ToArray())
@@ -234,11 +235,11 @@ namespace UnityEngine
                 body._force = Vector3.zero;
                 body.transform.position += body.velocity * dt;
 
-                foreach (Collider own in colliders.Where(c => c.attachedRigidbody == body))
+                foreach (Collider own in colliders.Where(c => bodies[c] == body))
                 {
                     foreach (Collider other in colliders)
                     {
-                        if (other.attachedRigidbody == body || _ignored.Contains(Pair(own, other)))
+                        if (bodies[other] == body || _ignored.Contains(Pair(own, other)))
                         {
                             continue;
                         }
