@@ -157,7 +157,9 @@ public static class Driver
 
         if (level != null)
         {
-            text += string.Format(CultureInfo.InvariantCulture, " level={0} speedrun={1:0.00}", level.State, Level.SpeedrunTime);
+            WipedAudioSource ambience = UnityEngine.Object.FindObjectOfType<WipedAudioSource>();
+            text += string.Format(CultureInfo.InvariantCulture, " level={0} speedrun={1:0.00} ambience={2:0.00}",
+                level.State, Level.SpeedrunTime, ambience != null ? ambience.audio.volume : 0);
         }
 
         if (player != null)

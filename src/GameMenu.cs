@@ -455,6 +455,7 @@ public class GameMenu : MonoBehaviour
 
 		_dialogYesAction = yesAction;
 		_dialogNoAction = noAction;
+		_dialogOkAction = null;
 		_dialogTimeLimit = timeLimit;
 		_dialogTimeLeft = _dialogTimeLimit;
 		_dialogMessageId = messageId;
@@ -484,7 +485,10 @@ public class GameMenu : MonoBehaviour
 		string messageText = Localizer.GetString("message." + messageId);
 		
 		_dialogOkAction = okAction;
-		_dialogTimeLeft = _dialogTimeLimit;
+		_dialogYesAction = null;
+		_dialogNoAction = null;
+		_dialogTimeLimit = 0;
+		_dialogTimeLeft = 0;
 		_dialogMessageId = messageId;
 		_isDialogImmersive = isImmersive;
 		
@@ -507,7 +511,7 @@ public class GameMenu : MonoBehaviour
 			_currentPage.GetComponent<SelectionSaver>().SaveSelection();
 		}
 		
-		Button[] buttons = Dialog.GetComponentsInChildren<Button>();
+		Button[] buttons = ButtonsPanel.GetComponentsInChildren<Button>();
 		
 		foreach (Button button in buttons)
 		{

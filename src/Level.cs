@@ -297,6 +297,7 @@ public class Level : MonoBehaviour
 		if(_levelIndex == 0 && _gameplayConfig.Speedrunner)
 		{
 			_expectedSpeedrunLevelIndex = 0;
+			_speedrunTime = 0.0f;
 		}
 		
 		Time.timeScale = 1.0f;

@@ -1012,7 +1012,7 @@ public class Player : MonoBehaviour
 	void OnCollisionEnter(Collision collision)
 	{
 		// Collisions in the first 0.2 s of a boost do not end it.
-		if (_isBoosting && _boostTime > _groundRayHeight && base.collider.collider != _booster.collider)
+		if (_isBoosting && _boostTime > _groundRayHeight && collision.collider != _booster.collider)
 		{
 			StopBoosting();
 

@@ -346,9 +346,7 @@ public class PlayerProfile
 		}
 		
 		var currentValue = 0;
-		// The stored value is read with a default of 0, not with defaultValue, so a missing stat
-		// starts from 0.
-		if ( !GetIntStat( statId, out currentValue ) )
+		if ( !GetIntStat( statId, out currentValue, defaultValue ) )
 		{
 			return false;
 		}
@@ -374,8 +372,7 @@ public class PlayerProfile
 		}
 		
 		var currentValue = 0.0f;
-		// Same as the integer case: a missing stat starts from 0.0 whatever defaultValue says.
-		if ( !GetFloatStat( statId, out currentValue ) )
+		if ( !GetFloatStat( statId, out currentValue, defaultValue ) )
 		{
 			return false;
 		}

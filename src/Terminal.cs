@@ -103,6 +103,7 @@ public class Terminal : MonoBehaviour
 		pulse.SetDimension(this.GetDimension(), true);
 		pulse.SourceTerminal = this;
 		RegisterDispatch(pulse);
+		Pulse.Generation = 0;
 
 		foreach(Wire wire in FindObjectsOfType<Wire>())
 		{

@@ -21,7 +21,8 @@ public class UJeli {
 		_children = new List<UJeli>();
 
 		// Unity types are written in their space-separated form so the matching Vector2Name,
-		// ColorName and similar getters can read them back; anything else goes through ToString.
+		// ColorName and similar getters can read them back; anything else goes through ToString,
+		// a value in the invariant culture that the getters parse with.
 		if( name != null ) {
 			// Vector2
 			if( name is Vector2 )
@@ -55,9 +56,9 @@ public class UJeli {
 			// Color
 			else if( value is Color )
 				ColorValue = (Color) value;
-			// Everything else just use toString
+			// Everything else in the invariant culture, as the getters parse it
 			else
-				_value = value.ToString();
+				_value = Convert.ToString( value , System.Globalization.CultureInfo.InvariantCulture );
 		} else
 			_value = string.Empty;
 	}

@@ -130,13 +130,18 @@ public class EffectsTests : GameTest
     [Fact]
     public void TheWiperClosesAndOpensItsTilesAndTheWipedSourceFollows()
     {
-        EnterLevel("A1");
+        StartToHome();
+        Game.Instance.GoToLevel("A1");
+        Assert.True(Host.RunUntil(() => Level.Instance != null && Wiper.Instance.Openness > 0.3f, 1000));
+        Host.Frame();
+        AudioSource ambience = GameObject.Find("ambience").audio;
+        Assert.InRange(ambience.volume, 0.3f, 0.9f);
+        Assert.True(Host.RunUntil(() => Player.Instance.HasMoveControl, 1000));
+        Assert.Equal(1f, ambience.volume);
         Wiper wiper = Wiper.Instance;
         RectTransform[] tiles = wiper.TileBordersGrid.GetComponentsInChildren<RectTransform>().Where(t => t.name == "tile_border").ToArray();
         Assert.Equal(16 * 9, tiles.Length);
         Assert.All(tiles, t => Assert.Equal(Vector3.zero, t.localScale));
-        AudioSource ambience = GameObject.Find("ambience").audio;
-        ambience.volume = 1f;
 
         wiper.Close();
         Frames(wiper.WipeDuration / 2);
@@ -153,11 +158,15 @@ public class EffectsTests : GameTest
         Frames(wiper.WipeDuration + 0.04f);
         Assert.All(tiles, t => Assert.Equal(Vector3.zero, t.localScale));
 
-        ambience.volume = 1f;
         Driver.Hold(1, "escape");
         Assert.True(Host.RunUntil(() => GameMenu.Instance.IsShowing, 100));
         Host.Frame();
         Assert.Equal(0f, ambience.volume);
+        Assert.True(Host.RunUntil(() => Level.Instance.State == LevelState.Paused, 100));
+        Driver.Hold(1, "escape");
+        Assert.True(Host.RunUntil(() => Level.Instance.State == LevelState.Started, 100));
+        Host.Frame();
+        Assert.Equal(1f, ambience.volume);
     }
 
     [Fact]

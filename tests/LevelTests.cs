@@ -179,6 +179,14 @@ public class LevelTests : GameTest
         WalkFirstLevelToTheGoal();
         Assert.True(Host.RunUntil(() => GameMenu.Instance.CurrentPageID == "summary", 300));
         float firstLevelTime = Level.SpeedrunTime;
+
+        // Retrying the first level starts a new run from 0.
+        Assert.True(Driver.Click("retry_button"));
+        Assert.True(Host.RunUntil(() => Level.Instance.State == LevelState.Started, 400));
+        Assert.True(Level.SpeedrunTime < firstLevelTime);
+        WalkFirstLevelToTheGoal();
+        Assert.True(Host.RunUntil(() => GameMenu.Instance.CurrentPageID == "summary", 300));
+        firstLevelTime = Level.SpeedrunTime;
         Assert.True(Driver.Click("next_button"));
         Assert.True(Host.RunUntil(() => Level.Instance != null && Level.Instance.LevelName == "A2" && Level.Instance.State == LevelState.Started, 400));
 

@@ -24,7 +24,6 @@ public class MechanismTests : GameTest
         Terminal terminal = Object.FindObjectOfType<Terminal>();
         Transform bridge = GameObject.Find("bridge").transform;
         Vector3 bridgeEnd = bridge.TransformPoint(new Vector3(0, 0, 3));
-        int generation = Pulse.Generation;
 
         Host.Frames(10);
         Assert.Same(terminal, Player.Instance.FocusedTerminal);
@@ -43,13 +42,18 @@ public class MechanismTests : GameTest
         Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<Pulse>().Length == 2, 60));
         Assert.True(Host.RunUntil(() => !Terminal.IsNetworkBusy, 60));
         Assert.Empty(Object.FindObjectsOfType<Pulse>());
-        Assert.Equal(generation + 3, Pulse.Generation);
+        Assert.Equal(3, Pulse.Generation);
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.name == "burst" && a.isPlaying);
 
         Frames(1.2f);
         Assert.Equal(180f, Quaternion.Angle(Quaternion.identity, bridge.rotation), 1);
         Assert.Equal(new Vector3(4, 2.65f, 5), bridge.position);
         Assert.Equal(new Vector3(bridgeEnd.x, bridgeEnd.y, 2 * 5 - bridgeEnd.z), bridge.TransformPoint(new Vector3(0, 0, 3)));
+
+        // Each use's bursts start again from pitch 1.
+        Driver.Hold(1, "mouse 0");
+        Assert.True(Host.RunUntil(() => !Terminal.IsNetworkBusy, 60));
+        Assert.Equal(new[] { 1f, 1.25f, 1.5625f }, Object.FindObjectsOfType<AudioSource>().Where(a => a.name == "burst").Select(a => a.pitch).OrderBy(p => p));
     }
 
     [Fact]

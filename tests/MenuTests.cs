@@ -83,6 +83,12 @@ public class MenuTests : GameTest
         Assert.Equal(0, yes);
         Assert.False(GameMenu.Instance.IsShowingDialog);
         Assert.False(GameMenu.Instance.Dialog.activeSelf);
+
+        // An OK dialog after it has no time limit.
+        GameMenu.Instance.ShowOKDialog("exit");
+        Frames(3f);
+        Assert.True(GameMenu.Instance.IsShowingDialog);
+        Assert.Equal("", GameMenu.Instance.Dialog.transform.FindChild("box/countdown").GetComponent<Text>().text);
     }
 
     [Fact]
@@ -106,6 +112,19 @@ public class MenuTests : GameTest
     public void TheExitDialogsYesEndsTheProgram()
     {
         StartToHome();
+
+        // The page's buttons are off under the dialog, and an OK dialog after a "no" keeps no
+        // yes action.
+        Assert.True(Driver.Click("exit_button"));
+        Host.Frames(2);
+        Assert.False(Driver.Click("play_button"));
+        Assert.True(Driver.Click("no_button"));
+        Host.Frames(2);
+        GameMenu.Instance.ShowOKDialog("exit");
+        Host.Frames(2);
+        Assert.True(Driver.Click("ok_button"));
+        Host.Frames(2);
+        Assert.False(Host.QuitRequested);
 
         Assert.True(Driver.Click("exit_button"));
         Host.Frames(2);

@@ -46,10 +46,12 @@ public class ProgressTests : GameTest
     }
 
     [Fact]
-    public void PerfectFlagsAreSavedAndReadBackThroughPlayerPrefs()
+    public void PerfectFlagsAndStatsAreSavedAndReadBackThroughPlayerPrefs()
     {
         var profile = new PlayerProfile();
         Assert.True(profile.Load());
+        Assert.True(profile.OffsetIntStat("JUMPS", 1, 10));
+        Assert.True(profile.OffsetFloatStat("DISTANCE", 0.5f, 2f));
         profile.SetLevelPerfect(3, true);
         Assert.True(profile.Save());
 
@@ -60,6 +62,12 @@ public class ProgressTests : GameTest
         Assert.True(another.IsLevelPerfect(3));
         Assert.False(another.IsLevelPerfect(4));
         Assert.Equal(1, another.NumPerfectLevels);
+        int jumps;
+        float distance;
+        Assert.True(another.GetIntStat("JUMPS", out jumps));
+        Assert.True(another.GetFloatStat("DISTANCE", out distance));
+        Assert.Equal(11, jumps);
+        Assert.Equal(2.5f, distance);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -7,9 +8,25 @@ using Xunit;
 public class SettingsTests : GameTest
 {
     [Fact]
-    public void FirstLoadWritesTheDefaults()
+    public void FirstLoadWritesTheDefaultsAndReadsThemBackInAnyCulture()
     {
-        Driver.Start();
+        // A culture with a comma for the decimal point, as many machines have.
+        CultureInfo previous = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            Driver.Start();
+            Driver.Start();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
+
+        Assert.Equal(0.6f, Game.Instance.Config.Audio.MusicVolume);
+        Assert.Equal(0.2f, Game.Instance.Config.Controls.Gamepad.DeadZone);
 
         Assert.Equal("Parallax.ini", Game.Instance.ConfigPath);
         UJeli file = UJeli.Load(Game.Instance.ConfigPath);
