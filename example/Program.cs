@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -15,10 +16,24 @@ using UnityEngine.UI;
 /// </summary>
 public static class Program
 {
-    public static void Main()
+    /// <summary>
+    /// The optional argument names the scene loaded first: "game" by default, or a level, which the
+    /// game then starts straight away as the engine's way to play one level.
+    /// </summary>
+    public static void Main(string[] args)
     {
-        Driver.Start();
-        Driver.RunUntilHome();
+        string firstScene = args.Length > 0 ? args[0] : "game";
+        Driver.Start(firstScene);
+
+        if (firstScene == "game")
+        {
+            Driver.RunUntilHome();
+        }
+        else
+        {
+            Host.RunUntil(() => Level.Instance != null && Level.Instance.State == LevelState.Started, 3000);
+        }
+
         Console.WriteLine(Driver.Describe());
 
         string line;
@@ -43,11 +58,11 @@ public static class Driver
     /// <summary>
     /// Puts the engine back as at start, registers the scenes and loads the first one.
     /// </summary>
-    public static void Start()
+    public static void Start(string firstScene = "game")
     {
         Host.Reset();
         Scenes.Register();
-        Host.LoadScene("game");
+        Host.LoadScene(firstScene);
     }
 
     public static bool RunUntilHome()
@@ -74,13 +89,15 @@ public static class Driver
     }
 
     /// <summary>
-    /// Clicks the active, enabled button of that name; tells whether there was one.
+    /// Clicks the active, enabled button of that name while the event system is enabled; tells whether
+    /// there was one.
     /// </summary>
     public static bool Click(string name)
     {
         Button button = UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.enabled);
 
-        if (button == null)
+        // Clicks reach the interface only through an enabled event system.
+        if (button == null || EventSystem.current == null)
         {
             return false;
         }
@@ -112,12 +129,17 @@ public static class Driver
             Host.SetAxis(string.Join(" ", words.Skip(1).Take(words.Length - 2)), Number(words[words.Length - 1]));
             Host.Frame();
         }
+        else if (!words[0].All(char.IsDigit))
+        {
+            Console.WriteLine("unknown step " + line.Trim());
+        }
         else
         {
-            // Key names may hold a space ("mouse 0"): a number after a word joins it.
+            // Key names may hold spaces ("mouse 0", "joystick button 1"): a number after a word
+            // joins it, and so does "button" after "joystick".
             var keys = words.Skip(1).Aggregate(new System.Collections.Generic.List<string>(), (list, word) =>
             {
-                if (list.Count > 0 && word.All(char.IsDigit))
+                if (list.Count > 0 && (word.All(char.IsDigit) || (word == "button" && list[list.Count - 1] == "joystick")))
                 {
                     list[list.Count - 1] += " " + word;
                 }

@@ -19,10 +19,12 @@ public static class Scenes
     const int UILayer = 5;
 
     /// <summary>
-    /// Registers every scene and builds the prefabs.
+    /// Applies the project's physics settings, registers every scene and builds the prefabs.
     /// </summary>
     public static void Register()
     {
+        // The two dimensions never touch.
+        Physics.IgnoreLayerCollision(PositiveLayer, NegativeLayer);
         RegisterPrefabs();
 
         Host.RegisterScene("game", BuildGame);
@@ -323,6 +325,7 @@ public static class Scenes
         menu.Vignette.gameObject.AddComponent<CanvasGroup>();
         menu.CursorTransform = (RectTransform)UINode("CursorTransform", menuGo.transform, 32, 32).transform;
         menu.CursorTransform.gameObject.AddComponent<Image>();
+        menu.CursorTransform.gameObject.SetActive(false);
     }
 
     /// <summary>
@@ -352,7 +355,7 @@ public static class Scenes
     /// </summary>
     static void BuildLevel(string levelName)
     {
-        int length = levelName == "A4" ? 10 : 7;
+        int length = levelName == "A4" ? 10 : levelName == "A2" ? 9 : 7;
 
         var levelGo = new GameObject("level");
         Level level = levelGo.AddComponent<Level>();
@@ -393,7 +396,7 @@ public static class Scenes
 
         for (int z = 0; z < length; z++)
         {
-            if (levelName == "A4" && z >= 4 && z <= 6)
+            if ((levelName == "A4" && z >= 4 && z <= 6) || (levelName == "A2" && z >= 3 && z <= 7))
             {
                 continue;
             }
@@ -417,7 +420,7 @@ public static class Scenes
         }
         else if (levelName == "A3")
         {
-            BuildGate(new Vector3(0, 0.35f, 3));
+            BuildGate(new Vector3(0, 0.4f, 3));
         }
     }
 
@@ -450,39 +453,45 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A terminal facing the spawn, whose End wire runs through a Line, a Turn, a Slope and a Split
-    /// to two End wires; the right one powers a flipper at the hinge of a bridge.
+    /// A terminal beside the course, facing the spawn, whose End wire runs through a Line, a Turn, a
+    /// Slope and a Split to two End wires; the right one powers a flipper at the axle of a bridge. The
+    /// bridge's deck is stowed upside down high to the side; half a turn about the axle lays it over
+    /// the gap in the course, too wide to jump.
     /// </summary>
     static void BuildTerminalNetwork()
     {
-        GameObject terminalGo = Node("terminal", null, new Vector3(0, 0.65f, 2), PositiveLayer);
+        GameObject terminalGo = Node("terminal", null, new Vector3(1, 0.65f, 2), PositiveLayer);
         terminalGo.transform.rotation = Quaternion.Euler(0, 180, 0);
+        AddBox(terminalGo, Vector3.zero, new Vector3(0.6f, 0.6f, 0.2f));
         terminalGo.AddComponent<TerminalInstructions>().Terminal = terminalGo.AddComponent<Terminal>();
 
-        AddWire(WireShape.End, new Vector3(0, 0.65f, 2), Vector3.zero, new Vector3(0, 0, 1));
-        AddWire(WireShape.Line, new Vector3(0, 0.65f, 3.5f), Vector3.zero, new Vector3(0, 0, -0.5f), new Vector3(0, 0, 0.5f));
-        AddWire(WireShape.Turn, new Vector3(0, 0.65f, 5), Vector3.zero, new Vector3(0, 0, -1), new Vector3(1, 0, 0));
-        AddWire(WireShape.Slope, new Vector3(2, 0.65f, 5), new Vector3(0, 90, 0), new Vector3(0, 0, -1), new Vector3(0, 1, 0));
-        AddWire(WireShape.Split, new Vector3(2, 2.65f, 5), new Vector3(-90, 0, 0), new Vector3(0, 0, -1), new Vector3(-1, 0, 0), new Vector3(1, 0, 0));
-        AddWire(WireShape.End, new Vector3(0, 2.65f, 5), new Vector3(0, 90, 0), new Vector3(0, 0, 1));
-        AddWire(WireShape.End, new Vector3(4, 2.65f, 5), new Vector3(0, -90, 0), new Vector3(0, 0, 1));
+        AddWire(WireShape.End, new Vector3(1, 0.65f, 2), Vector3.zero, new Vector3(0, 0, 1));
+        AddWire(WireShape.Line, new Vector3(1, 0.65f, 3.5f), Vector3.zero, new Vector3(0, 0, -0.5f), new Vector3(0, 0, 0.5f));
+        AddWire(WireShape.Turn, new Vector3(1, 0.65f, 5), Vector3.zero, new Vector3(0, 0, -1), new Vector3(1, 0, 0));
+        AddWire(WireShape.Slope, new Vector3(3, 0.65f, 5), new Vector3(0, 90, 0), new Vector3(0, 0, -1), new Vector3(0, 1, 0));
+        AddWire(WireShape.Split, new Vector3(3, 2.65f, 5), new Vector3(-90, 0, 0), new Vector3(0, 0, -1), new Vector3(-1, 0, 0), new Vector3(1, 0, 0));
+        AddWire(WireShape.End, new Vector3(1, 2.65f, 5), new Vector3(0, 90, 0), new Vector3(0, 0, 1));
+        AddWire(WireShape.End, new Vector3(5, 2.65f, 5), new Vector3(0, -90, 0), new Vector3(0, 0, 1));
 
-        GameObject flipper = Node("flipper", null, new Vector3(4, 2.65f, 5), PositiveLayer);
-        flipper.transform.rotation = Quaternion.Euler(0, 90, 0);
+        GameObject flipper = Node("flipper", null, new Vector3(5, 2.65f, 5), PositiveLayer);
         flipper.tag = "Powerable";
         flipper.AddComponent<Flipper>().FlipDuration = 1.0f;
 
-        GameObject bridge = Node("bridge", null, new Vector3(4, 2.65f, 5), PositiveLayer);
-        AddBox(bridge, new Vector3(0, 0, 1.5f), new Vector3(1, 0.2f, 3.2f));
+        GameObject bridge = Node("bridge", null, new Vector3(5, 2.65f, 5), PositiveLayer);
+        bridge.transform.rotation = Quaternion.Euler(0, 0, 180);
+        AddBox(bridge, Vector3.zero, new Vector3(0.2f, 0.2f, 0.2f));
         bridge.AddComponent<Rigidbody>().isKinematic = true;
+        AddBox(Node("deck", bridge.transform, new Vector3(-5, -2.75f, 0), PositiveLayer), Vector3.zero, new Vector3(1, 0.2f, 5.2f));
     }
 
     /// <summary>
-    /// A gate across the course: the positive rift faces the spawn, the negative one the goal.
+    /// A gate across the course, low enough to jump over: the positive rift faces the spawn, the
+    /// negative one the goal.
     /// </summary>
     static void BuildGate(Vector3 position)
     {
         Gate gate = Node("gate", null, position).AddComponent<Gate>();
+        gate.transform.localScale = Vector3.one * 0.6f;
         gate.PositiveRift = AddRift(gate.transform, "positive_rift", PositiveLayer, 180);
         gate.NegativeRift = AddRift(gate.transform, "negative_rift", NegativeLayer, 0);
     }
@@ -494,7 +503,6 @@ public static class Scenes
         go.AddComponent<MeshRenderer>();
         Rift rift = go.AddComponent<Rift>();
         rift.DiskCollider = AddBox(go, Vector3.zero, new Vector3(2, 2, 0.02f));
-        rift.DiskCollider.isTrigger = true;
         rift.AdditionalBarriers = new Collider[0];
         return rift;
     }

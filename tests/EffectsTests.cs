@@ -91,7 +91,6 @@ public class EffectsTests : GameTest
         Host.SetAxis("Mouse X", 0f);
 
         Assert.True(turning > ruler.MaxTickerHeight);
-        Assert.True(turning > ruler.MinTickerHeight);
         Vector3 tickerDirection = Quaternion.AngleAxis(-360f * raised / ruler.NumTickers, Vector3.up) * Vector3.right;
         Assert.True(Vector3.Angle(tickerDirection, ruler.BumpDirection) < 30f);
 

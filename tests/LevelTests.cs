@@ -54,6 +54,25 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void StartingAtALevelSendsTheGameStraightToItWithTheSettingsApplied()
+    {
+        StartWithEdits("FieldOfView = 70", "FieldOfView = 90", "MusicVolume = 0.6", "MusicVolume = 0.3");
+        Driver.Start("A3");
+
+        // For one frame the level's objects run without the game, and the game's code throws; then
+        // the game scene replaces them.
+        Host.Frame();
+        Assert.NotEmpty(Host.Errors);
+        Host.Errors.Clear();
+
+        Assert.True(Host.RunUntil(() => Level.Instance != null && Level.Instance.State == LevelState.Started && Player.Instance.HasMoveControl, 300));
+        Assert.Equal("A3", Application.loadedLevelName);
+        Assert.True(HUD.Instance.Crosshair.gameObject.activeSelf);
+        Assert.Equal(90f, Camera.main.fieldOfView);
+        Assert.Equal(0.3f, MusicManager.Instance.audio.volume, 2);
+    }
+
+    [Fact]
     public void HoldingForwardWalksOverTheTilesAndSpaceJumps()
     {
         EnterLevel("A1");

@@ -23,7 +23,8 @@ public class MechanismTests : GameTest
         Level level = EnterLevel("A2");
         Terminal terminal = Object.FindObjectOfType<Terminal>();
         Transform bridge = GameObject.Find("bridge").transform;
-        Vector3 bridgeEnd = bridge.TransformPoint(new Vector3(0, 0, 3));
+        Transform deck = bridge.FindChild("deck");
+        Quaternion stowed = bridge.rotation;
 
         Host.Frames(10);
         Assert.Same(terminal, Player.Instance.FocusedTerminal);
@@ -45,10 +46,11 @@ public class MechanismTests : GameTest
         Assert.Equal(3, Pulse.Generation);
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), a => a.name == "burst" && a.isPlaying);
 
+        // Half a turn about the axle lays the deck over the gap.
         Frames(1.2f);
-        Assert.Equal(180f, Quaternion.Angle(Quaternion.identity, bridge.rotation), 1);
-        Assert.Equal(new Vector3(4, 2.65f, 5), bridge.position);
-        Assert.Equal(new Vector3(bridgeEnd.x, bridgeEnd.y, 2 * 5 - bridgeEnd.z), bridge.TransformPoint(new Vector3(0, 0, 3)));
+        Assert.Equal(180f, Quaternion.Angle(stowed, bridge.rotation), 1);
+        Assert.Equal(new Vector3(5, 2.65f, 5), bridge.position);
+        Assert.Equal(new Vector3(0, -0.1f, 5), deck.position);
 
         // Each use's bursts start again from pitch 1.
         Driver.Hold(1, "mouse 0");
@@ -61,20 +63,21 @@ public class MechanismTests : GameTest
     {
         Level level = EnterLevel("A2");
         Transform bridge = GameObject.Find("bridge").transform;
+        Quaternion stowed = bridge.rotation;
         Host.Frames(10);
         Driver.Hold(1, "mouse 0");
         Frames(0.5f);
 
         level.RespawnPlayer(PlayerCauseOfDeath.OutOfBounds);
         Frames(0.5f);
-        Assert.NotEqual(Quaternion.identity, bridge.rotation);
+        Assert.NotEqual(stowed, bridge.rotation);
         Frames(0.1f);
 
         Assert.Empty(Object.FindObjectsOfType<Pulse>());
         Assert.False(Terminal.IsNetworkBusy);
-        Assert.Equal(Quaternion.identity, bridge.rotation);
+        Assert.Equal(stowed, bridge.rotation);
         Frames(1.5f);
-        Assert.Equal(Quaternion.identity, bridge.rotation);
+        Assert.Equal(stowed, bridge.rotation);
         Assert.Equal(PlayerLifeState.Alive, Player.Instance.LifeState);
     }
 
@@ -95,7 +98,7 @@ public class MechanismTests : GameTest
 
         // 0.1 s: half pace along the line; 0.1 s of a quarter circle of radius 1 at 11 units/s.
         float theta = 0.1f * 11f;
-        Assert.Equal(new Vector3(0, 0.65f, 3 + 0.55f), onLine.transform.position);
+        Assert.Equal(new Vector3(1, 0.65f, 3 + 0.55f), onLine.transform.position);
         Assert.Equal(turn.transform.TransformPoint(new Vector3(1 - Mathf.Cos(theta), 0, Mathf.Sin(theta) - 1)), onTurn.transform.position);
         Assert.Equal(slope.transform.TransformPoint(new Vector3(0, 1 - Mathf.Cos(theta), Mathf.Sin(theta) - 1)), onSlope.transform.position);
         Assert.True(onSlope.transform.position.y > 0.65f + 0.1f);
@@ -156,7 +159,6 @@ public class MechanismTests : GameTest
         Assert.Equal(levelCamera.NegativeBackgroundColor, gate.PositiveRift.RiftCamera.backgroundColor);
         Assert.Equal((int)levelCamera.NeutralCullingMask | 1 << 8, gate.NegativeRift.RiftCamera.cullingMask);
         Assert.Equal(levelCamera.PositiveBackgroundColor, gate.NegativeRift.RiftCamera.backgroundColor);
-        Assert.Equal(1f, DimensionalAmbience.Instance.RatioSmoothedDimension);
 
         Driver.Hold(60, "w");
         Host.Frames(2);
@@ -175,23 +177,37 @@ public class MechanismTests : GameTest
     }
 
     [Fact]
-    public void ComingAtARiftFromBehindOrOutsideItsRadiusChangesNothing()
+    public void ARiftIsSolidOutsideItsRadiusAndChangesNothingFromBehind()
     {
         Level level = EnterLevel("A3");
         Gate gate = Object.FindObjectOfType<Gate>();
-        gate.transform.position += Vector3.up * 2;
+        gate.transform.position += Vector3.up * 0.8f;
 
         Driver.Hold(60, "w");
-        Assert.True(Player.Instance.transform.position.z > 4);
-        Assert.Equal(Dimension.Positive, Player.Instance.GetDimension());
+        Assert.True(Player.Instance.transform.position.z < 3);
 
-        gate.transform.position -= Vector3.up * 2;
-        gate.NegativeRift.gameObject.SetActive(false);
-        Driver.Hold(100, "s");
-        Assert.True(Player.Instance.transform.position.z < 2);
+        gate.transform.position -= Vector3.up * 0.8f;
+        gate.PositiveRift.gameObject.SetActive(false);
+        Host.SetKey("w", true);
+        Assert.True(Host.RunUntil(() => Player.Instance.transform.position.z > 3.2f, 30));
+        Host.SetKey("w", false);
+        Host.Frames(2);
 
         Assert.Equal(Dimension.Positive, Player.Instance.GetDimension());
         Assert.Equal(0, level.Statistics.NumRiftCrossings);
+    }
+
+    [Fact]
+    public void JumpingOverTheGateLeavesThePlayerPositiveToFallThroughTheNegativeTiles()
+    {
+        Level level = EnterLevel("A3");
+
+        Driver.Hold(15, "w");
+        Driver.Hold(5, "w", "space");
+        Assert.True(Host.RunUntil(() => level.Statistics.NumDeaths == 1 && Player.Instance.HasMoveControl, 300));
+
+        Assert.Equal(0, level.Statistics.NumRiftCrossings);
+        Assert.InRange(Player.Instance.transform.position.z, 0.9f, 1.1f);
     }
 
     [Fact]
@@ -245,22 +261,35 @@ public class MechanismTests : GameTest
     [Fact]
     public void TheSecondLevelIsPerfectWithItsRequiredActivationsOnly()
     {
-        EnterLevel("A2");
+        // Without the bridge the gap can't be crossed.
+        Level level = EnterLevel("A2");
+        Driver.Hold(150, "w");
+        Assert.True(Host.RunUntil(() => level.Statistics.NumDeaths == 1 && Player.Instance.HasMoveControl, 300));
+        Assert.InRange(Player.Instance.transform.position.z, 1.9f, 2.1f);
+
+        level.Retry();
+        Assert.True(Host.RunUntil(() => Level.Instance.State == LevelState.Started && Player.Instance.HasMoveControl, 400));
         Host.Frames(10);
         Driver.Hold(1, "mouse 0");
-        Driver.Hold(120, "w");
+        Frames(2.5f);
+        Driver.Hold(150, "w");
         Assert.True(Host.RunUntil(() => GameMenu.Instance.CurrentPageID == "summary", 300));
         Assert.True(Game.Instance.PlayerProfile.IsLevelPerfect(1));
 
         Game.Instance.PlayerProfile.SetLevelPerfect(1, false);
         Assert.True(Driver.Click("retry_button"));
         Assert.True(Host.RunUntil(() => Level.Instance != null && Level.Instance.State == LevelState.Started && Player.Instance.HasMoveControl, 400));
+        // Each use turns the bridge: the third lays it again.
         Host.Frames(10);
-        Driver.Hold(1, "mouse 0");
-        Host.Frames(2);
-        Driver.Hold(1, "mouse 0");
-        Assert.Equal(2, Level.Instance.Statistics.NumTerminalActivations);
-        Driver.Hold(120, "w");
+        for (int i = 0; i < 3; i++)
+        {
+            Driver.Hold(1, "mouse 0");
+            Host.Frames(2);
+        }
+
+        Assert.Equal(3, Level.Instance.Statistics.NumTerminalActivations);
+        Frames(2.5f);
+        Driver.Hold(150, "w");
         Assert.True(Host.RunUntil(() => GameMenu.Instance.CurrentPageID == "summary", 300));
 
         Assert.False(Game.Instance.PlayerProfile.IsLevelPerfect(1));

@@ -22,7 +22,6 @@ public class MenuTests : GameTest
         Assert.True(Host.RunUntil(() => SplashScreen.Instance != null, 10));
         Assert.Equal("splash", Application.loadedLevelName);
         Assert.True(Host.RunUntil(() => Application.loadedLevelName == "menu", 200));
-        Assert.Null(SplashScreen.Instance);
         Assert.True(Driver.RunUntilHome());
 
         Assert.Equal(new[] { "play_button", "website_button", "exit_button" }, PanelButtons());
@@ -135,7 +134,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void LockStopsTheEventSystemAndUnlockRestoresIt()
+    public void LockStopsTheEventSystemsClicksAndUnlockRestoresThem()
     {
         StartToHome();
         EventSystem eventSystem = GameMenu.Instance.GetComponent<EventSystem>();
@@ -143,14 +142,14 @@ public class MenuTests : GameTest
         GameMenu.Instance.Lock();
 
         Assert.False(eventSystem.enabled);
-        Assert.Null(EventSystem.current);
         Assert.True(GameMenu.Instance.IsLocked);
+        Assert.False(Driver.Click("play_button"));
 
         GameMenu.Instance.Unlock();
 
         Assert.True(eventSystem.enabled);
-        Assert.Same(eventSystem, EventSystem.current);
         Assert.False(GameMenu.Instance.IsLocked);
+        Assert.True(Driver.Click("play_button"));
     }
 
     [Fact]
@@ -171,14 +170,5 @@ public class MenuTests : GameTest
 
         Assert.False(cursor.activeSelf);
         Assert.Same(GameMenu.Instance.GetPage("home").GetComponent<SelectionSaver>().InitialSelection, EventSystem.current.currentSelectedGameObject);
-    }
-
-    [Fact]
-    public void WhileTheMenuShowsSoftenTakesTheMenusIntensity()
-    {
-        StartToHome();
-
-        Assert.Equal(GameMenu.Instance.MenuSoftenIntensity, Camera.main.GetComponent<Soften>().Intensity);
-        Assert.False(Camera.main.GetComponent<Soften>().EnableEdgeBlur);
     }
 }

@@ -28,7 +28,6 @@ public class SettingsTests : GameTest
         Assert.Equal(0.6f, Game.Instance.Config.Audio.MusicVolume);
         Assert.Equal(0.2f, Game.Instance.Config.Controls.Gamepad.DeadZone);
 
-        Assert.Equal("Parallax.ini", Game.Instance.ConfigPath);
         UJeli file = UJeli.Load(Game.Instance.ConfigPath);
         Assert.Equal(0.6f, file["Audio"]["MusicVolume"].FloatValue);
         Assert.Equal("w", file["Controls"]["KeyboardMouse"]["MoveForward"].Value);

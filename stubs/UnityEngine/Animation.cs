@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: animation that plays no curves. Animation keeps its named states and
-// what was last played; Animator keeps its parameters and reports no transition; AnimationCurve
-// evaluates its keys linearly.
+// Stand-in for the Unity engine: animation that plays no curves. Animation keeps its named states;
+// Animator keeps its parameters and reports no transition; AnimationCurve evaluates its keys
+// linearly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,17 +14,13 @@ namespace UnityEngine
     public class AnimationState
     {
         public string name { get; internal set; }
-        public AnimationClip clip { get; internal set; }
         public float speed { get; set; }
     }
 
     public class Animation : Behaviour
     {
         [NonSerialized] Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
-        List<AnimationClip> _clips = new List<AnimationClip>();
         List<string> _clipNames = new List<string>();
-
-        [NonSerialized] string _lastPlayed;
 
         Dictionary<string, AnimationState> States
         {
@@ -32,7 +28,7 @@ namespace UnityEngine
             {
                 if (_states.Count != _clipNames.Count)
                 {
-                    _states = _clipNames.Select((n, i) => new AnimationState { name = n, clip = _clips[i], speed = 1f }).ToDictionary(s => s.name);
+                    _states = _clipNames.Select((n, i) => new AnimationState { name = n, speed = 1f }).ToDictionary(s => s.name);
                 }
 
                 return _states;
@@ -50,25 +46,16 @@ namespace UnityEngine
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            _clips.Add(clip);
             _clipNames.Add(newName);
         }
 
         public bool Play(string name)
         {
-            if (this[name] == null)
-            {
-                return false;
-            }
-
-            _lastPlayed = name;
-            return true;
+            return this[name] != null;
         }
 
         public void CrossFade(string name) { Play(name); }
         public void CrossFade(string name, float fadeLength) { Play(name); }
-        /// <summary>Whether the state was the last played or cross-faded to.</summary>
-        public bool IsPlaying(string name) { return _lastPlayed == name; }
     }
 
     public struct AnimatorTransitionInfo

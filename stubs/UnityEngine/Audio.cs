@@ -25,7 +25,10 @@ namespace UnityEngine
         }
 
         public AudioClip clip { get; set; }
-        public float volume { get; set; }
+        float _volume;
+
+        /// <summary>Kept within 0..1, as the engine does.</summary>
+        public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
         public float pitch { get; set; }
 
         public bool isPlaying

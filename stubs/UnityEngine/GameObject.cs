@@ -17,8 +17,6 @@ namespace UnityEngine
         [NonSerialized] internal long _order;
         [NonSerialized] Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -113,55 +111,14 @@ namespace UnityEngine
                 }
             }
 
-            if (type == typeof(RectTransform) || Host.IsUIType(type))
-            {
-                EnsureRectTransform();
-                if (type == typeof(RectTransform))
-                {
-                    return _transform;
-                }
-            }
-
             var component = (Component)Activator.CreateInstance(type, true);
             Attach(component);
             Host.Added(component);
             return component;
         }
 
-        /// <summary>A UI object's transform is a RectTransform, as in Unity.</summary>
-        void EnsureRectTransform()
-        {
-            if (_transform is RectTransform)
-            {
-                return;
-            }
-
-            var rect = new RectTransform();
-            Transform old = _transform;
-            rect._localPosition = old._localPosition;
-            rect._localRotation = old._localRotation;
-            rect._localScale = old._localScale;
-            rect._parent = old._parent;
-            rect._children = old._children;
-            if (old._parent != null)
-            {
-                old._parent._children[old._parent._children.IndexOf(old)] = rect;
-            }
-
-            foreach (Transform child in rect._children)
-            {
-                child._parent = rect;
-            }
-
-            rect._gameObject = this;
-            _components[_components.IndexOf(old)] = rect;
-            _transform = rect;
-            old._destroyed = true;
-        }
-
         public Component GetComponent(Type type) { return _components.FirstOrDefault(c => type.IsInstanceOfType(c)); }
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public T GetComponentInChildren<T>() { return _transform.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return _transform.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return _transform.GetComponentsInChildren<T>(includeInactive); }
 
@@ -312,8 +269,6 @@ namespace UnityEngine
         [NonSerialized] internal bool _awoken;
         [NonSerialized] internal bool _started;
         [NonSerialized] internal bool _onEnableCalled;
-
-        public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine, null); }
 
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 

@@ -145,11 +145,6 @@ namespace UnityEngine
 
         internal static void Unregister(GameObject go) { _live.Remove(go); }
 
-        internal static bool IsUIType(Type type)
-        {
-            return type.Namespace == "UnityEngine.UI" || type == typeof(Canvas) || type == typeof(CanvasGroup);
-        }
-
         internal static void Added(Component component)
         {
             if (!(component is MonoBehaviour) || !component.gameObject.IsLive)

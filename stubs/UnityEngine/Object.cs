@@ -296,7 +296,6 @@ namespace UnityEngine
 
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 61
     }
 
@@ -308,8 +307,7 @@ namespace UnityEngine
 
     public enum Space
     {
-        World,
-        Self
+        Self = 1
     }
 
     public enum RuntimePlatform
@@ -320,7 +318,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Mouse0 = 323,
         Mouse1 = 324
     }
@@ -362,9 +359,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min;
-        public readonly float max;
-
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 }

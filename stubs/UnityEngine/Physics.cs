@@ -8,16 +8,13 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        bool _enabled = true;
-
-        public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public bool isTrigger { get; set; }
 
         public Bounds bounds { get { return WorldBounds(); } }
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
-        internal bool IsLiveAndEnabled { get { return !_destroyed && _enabled && gameObject.IsLive && gameObject.activeInHierarchy; } }
+        internal bool IsLiveAndActive { get { return !_destroyed && gameObject.IsLive && gameObject.activeInHierarchy; } }
 
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 
@@ -153,6 +150,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyValuePair<Collider, Collider>> _ignored = new HashSet<KeyValuePair<Collider, Collider>>();
         static readonly HashSet<KeyValuePair<Collider, Collider>> _contacts = new HashSet<KeyValuePair<Collider, Collider>>();
+        static readonly HashSet<int> _ignoredLayers = new HashSet<int>();
 
         public static Vector3 gravity { get; set; }
 
@@ -163,11 +161,12 @@ namespace UnityEngine
             gravity = new Vector3(0, -9.81f, 0);
             _ignored.Clear();
             _contacts.Clear();
+            _ignoredLayers.Clear();
         }
 
         static IEnumerable<Collider> LiveColliders()
         {
-            return Host.LiveObjects.Where(go => go.activeInHierarchy).SelectMany(go => go._components.OfType<Collider>()).Where(c => c.IsLiveAndEnabled);
+            return Host.LiveObjects.Where(go => go.activeInHierarchy).SelectMany(go => go._components.OfType<Collider>()).Where(c => c.IsLiveAndActive);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
@@ -207,6 +206,24 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The project's layer collision matrix: bodies on the two layers pass through each other.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                _ignoredLayers.Add(LayerPair(layer1, layer2));
+            }
+            else
+            {
+                _ignoredLayers.Remove(LayerPair(layer1, layer2));
+            }
+        }
+
+        static int LayerPair(int a, int b)
+        {
+            return Math.Min(a, b) * 32 + Math.Max(a, b);
+        }
+
         static KeyValuePair<Collider, Collider> Pair(Collider a, Collider b)
         {
             return a.GetHashCode() < b.GetHashCode() ? new KeyValuePair<Collider, Collider>(a, b) : new KeyValuePair<Collider, Collider>(b, a);
@@ -214,8 +231,9 @@ namespace UnityEngine
 
         /// <summary>
         /// Moves each non-kinematic body by its velocity, then pushes it out of the non-trigger colliders
-        /// it overlaps along the shallowest axis, taking out the velocity into them, and sends
-        /// OnCollisionEnter to both objects on the first step of a contact.
+        /// it overlaps (but for ignored pairs of colliders or layers) along the shallowest axis, taking
+        /// out the velocity into them, and sends OnCollisionEnter to both objects on the first step of
+        /// a contact.
         /// </summary>
         internal static void Step(float dt)
         {
@@ -239,7 +257,7 @@ namespace UnityEngine
                 {
                     foreach (Collider other in colliders)
                     {
-                        if (bodies[other] == body || _ignored.Contains(Pair(own, other)))
+                        if (bodies[other] == body || _ignored.Contains(Pair(own, other)) || _ignoredLayers.Contains(LayerPair(own.gameObject.layer, other.gameObject.layer)))
                         {
                             continue;
                         }

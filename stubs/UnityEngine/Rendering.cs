@@ -111,9 +111,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
-        public Material(Shader shader) { this.shader = shader; }
-
-        public Shader shader { get; set; }
+        public Material(Shader shader) { }
 
         public void SetColor(string name, Color value) { _values[name] = value; }
         public void SetFloat(string name, float value) { _values[name] = value; }
@@ -151,12 +149,10 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
             this.format = format;
             antiAliasing = 1;
         }
 
-        public int depth { get; private set; }
         public RenderTextureFormat format { get; private set; }
         public int antiAliasing { get; set; }
 
@@ -182,16 +178,13 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite();
         }
     }
 
-    /// <summary>Keeps its arrays and bounds.</summary>
+    /// <summary>Keeps its arrays.</summary>
     public class Mesh : Object
     {
         Vector3[] _vertices = new Vector3[0];
@@ -199,28 +192,11 @@ namespace UnityEngine
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); } }
         public int[] triangles { get; set; }
         public Vector2[] uv { get; set; }
-        public Bounds bounds { get; private set; }
 
         public void MarkDynamic() { }
         public void Optimize() { }
         public void RecalculateNormals() { }
-
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0)
-            {
-                bounds = new Bounds();
-                return;
-            }
-
-            var result = new Bounds(_vertices[0], Vector3.zero);
-            foreach (Vector3 v in _vertices)
-            {
-                result.Encapsulate(v);
-            }
-
-            bounds = result;
-        }
+        public void RecalculateBounds() { }
     }
 
     public class MeshFilter : Component

@@ -233,7 +233,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; }
         public static int height { get; private set; }
-        public static bool fullScreen { get; set; }
         public static bool showCursor { get; set; }
         public static bool lockCursor { get; set; }
 
@@ -256,14 +255,12 @@ namespace UnityEngine
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
 
         internal static void Reset()
         {
             width = 1280;
             height = 720;
-            fullScreen = false;
             showCursor = true;
             lockCursor = false;
         }

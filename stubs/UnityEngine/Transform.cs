@@ -38,7 +38,6 @@ namespace UnityEngine
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
         public Vector3 lossyScale
         {
@@ -69,15 +68,7 @@ namespace UnityEngine
 
         public void Rotate(float x, float y, float z, Space relativeTo)
         {
-            Quaternion turn = Quaternion.Euler(x, y, z);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = _localRotation * turn;
-            }
-            else
-            {
-                rotation = turn * rotation;
-            }
+            localRotation = _localRotation * Quaternion.Euler(x, y, z);
         }
 
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }

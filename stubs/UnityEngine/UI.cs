@@ -16,11 +16,19 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 
+        /// <summary>Calls each listener; one that throws is logged, as the engine does, and the rest still run.</summary>
         public void Invoke()
         {
             foreach (UnityAction listener in _listeners.ToArray())
             {
-                listener();
+                try
+                {
+                    listener();
+                }
+                catch (Exception e)
+                {
+                    Host.LogError(e.ToString());
+                }
             }
         }
     }
@@ -31,14 +39,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (UnityAction<T0> listener in _listeners.ToArray())
-            {
-                listener(arg0);
-            }
-        }
     }
 }
 
