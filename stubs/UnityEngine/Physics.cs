@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
-        internal bool IsLiveAndActive { get { return !_destroyed && gameObject.IsLive && gameObject.activeInHierarchy; } }
-
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 
         internal virtual bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
@@ -166,7 +164,7 @@ namespace UnityEngine
 
         static IEnumerable<Collider> LiveColliders()
         {
-            return Host.LiveObjects.Where(go => go.activeInHierarchy).SelectMany(go => go._components.OfType<Collider>()).Where(c => c.IsLiveAndActive);
+            return Host.LiveObjects.Where(go => go.IsLive && go.activeInHierarchy).SelectMany(go => go._components.OfType<Collider>()).Where(c => !c._destroyed);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
