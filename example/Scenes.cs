@@ -355,7 +355,7 @@ public static class Scenes
     /// </summary>
     static void BuildLevel(string levelName)
     {
-        int length = levelName == "A4" ? 10 : levelName == "A2" ? 9 : 7;
+        int length = levelName == "A4" ? 10 : levelName == "A2" || levelName == "A3" ? 9 : 7;
 
         var levelGo = new GameObject("level");
         Level level = levelGo.AddComponent<Level>();

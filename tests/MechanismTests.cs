@@ -202,7 +202,7 @@ public class MechanismTests : GameTest
     {
         Level level = EnterLevel("A3");
 
-        Driver.Hold(15, "w");
+        Driver.Hold(25, "w");
         Driver.Hold(5, "w", "space");
         Assert.True(Host.RunUntil(() => level.Statistics.NumDeaths == 1 && Player.Instance.HasMoveControl, 300));
 
