@@ -812,9 +812,11 @@ public class GameMenu : MonoBehaviour
 				// Countdown
 				if (_dialogTimeLimit != 0)
 				{
-					// Expiry counts as a cancel, so the no action runs.
+					// Expiry counts as a cancel, so the no action runs. The limit is cleared so the
+					// cancel starts once, not on every frame of the hide.
 					if (_dialogTimeLeft <= 0)
 					{
+						_dialogTimeLimit = 0;
 						CancelDialog();
 					}
 

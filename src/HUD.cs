@@ -315,12 +315,19 @@ public class HUD : MonoBehaviour
     /// </summary>
     private void OnUIConfigApplied()
     {
-        RefreshInstructions();
+        // As in Show, a hidden panel is rebuilt when ShowInstructionsAsync activates it.
+        if (Instructions.gameObject.activeSelf)
+        {
+            RefreshInstructions();
+        }
     }
 
     private void OnKeyboardMouseConfigApplied()
     {
-        RefreshInstructions();
+        if (Instructions.gameObject.activeSelf)
+        {
+            RefreshInstructions();
+        }
     }
 
     private void Update()
@@ -379,6 +386,7 @@ public class HUD : MonoBehaviour
 
             if (inFront)
             {
+                GoalMarker.enabled = true;
                 Vector3 goalPosition = goal.position + goal.up * LevelGoal.Instance.MarkerHeight;
                 Vector2 screenPosition = Vector2.zero;
 
@@ -392,9 +400,8 @@ public class HUD : MonoBehaviour
                         
                 _goalMarkerRectTransform.anchoredPosition = screenPosition;
             } else {
-              // After the show threshold has passed, nothing in this method turns the marker back
-              // on.
-              GoalMarker.gameObject.SetActive(false);
+              // Only the image is hidden, so the marker shows again once the goal is in front.
+              GoalMarker.enabled = false;
             }
         }
     }

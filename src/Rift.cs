@@ -77,11 +77,12 @@ public class Rift : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Destroys only the Camera component; the instantiated object stays parented under the
-        // main camera.
+        // The camera's object stays parented under the main camera, and its render texture is not
+        // garbage collected, so both are destroyed here.
         if ( _riftCamera != null )
         {
-            Destroy( _riftCamera );
+            Destroy( _riftCamera.targetTexture );
+            Destroy( _riftCamera.gameObject );
         }
     }
 	

@@ -21,8 +21,8 @@ public class UJeli {
 		_children = new List<UJeli>();
 
 		// Unity types are written in their space-separated form so the matching Vector2Name,
-		// ColorName and similar getters can read them back; anything else goes through ToString,
-		// a value in the invariant culture that the getters parse with.
+		// ColorName and similar getters can read them back; anything else goes through ToString
+		// in the invariant culture that the getters parse with.
 		if( name != null ) {
 			// Vector2
 			if( name is Vector2 )
@@ -36,9 +36,9 @@ public class UJeli {
 			// Color
 			else if( name is Color )
 				ColorName = (Color) name;
-			// Everything else just use toString
+			// Everything else in the invariant culture, as the getters parse it
 			else
-				_name = name.ToString();
+				_name = Convert.ToString( name , System.Globalization.CultureInfo.InvariantCulture );
 		} else
 			_name = string.Empty;
 
@@ -71,19 +71,19 @@ public class UJeli {
 	// ===========================
 
 	public string	Name { get { return _name; } set { _name = value ?? string.Empty; } }
-	public int		IntName { get { return int.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public short	ShortName { get { return short.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public long		LongName { get { return long.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public byte		ByteName { get { return byte.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public sbyte	SByteName { get { return sbyte.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
+	public int		IntName { get { return int.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public short	ShortName { get { return short.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public long		LongName { get { return long.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public byte		ByteName { get { return byte.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public sbyte	SByteName { get { return sbyte.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public char		CharName { get { return char.Parse( _name ); } set { _name = value.ToString(); } }
-	public uint		UIntName { get { return uint.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public ushort	UShortName { get { return ushort.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public ulong	ULongName { get { return ulong.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public float	FloatName { get { return float.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
-	public double	DoubleName { get { return double.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
+	public uint		UIntName { get { return uint.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public ushort	UShortName { get { return ushort.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public ulong	ULongName { get { return ulong.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public float	FloatName { get { return float.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public double	DoubleName { get { return double.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public bool		BoolName { get { return bool.Parse( _name ); } set { _name = value.ToString(); } }
-	public DateTime TimeName { get { return DateTime.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString(); } }
+	public DateTime TimeName { get { return DateTime.Parse( _name , System.Globalization.CultureInfo.InvariantCulture ); } set { _name = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public Vector2	Vector2Name { get {
 			// Split() with no arguments splits on any whitespace and keeps empty pieces, so two
 			// spaces in a row put an empty string in the array and float.Parse throws.
@@ -92,7 +92,7 @@ public class UJeli {
 			    float.Parse( components[ 0 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
 			    float.Parse( components[ 1 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _name = value.x + " " + value.y; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1}" , value.x , value.y ); }
 	}
 	public Vector3 Vector3Name { get {
 			var components = _name.Split();
@@ -101,7 +101,7 @@ public class UJeli {
 			    float.Parse( components[ 1 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _name = value.x + " " + value.y + " " + value.z; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2}" , value.x , value.y , value.z ); }
 	}
 	public Vector4 Vector4Name { get {
 			var components = _name.Split();
@@ -111,7 +111,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _name = value.x + " " + value.y + " " + value.z + " " + value.w; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.x , value.y , value.z , value.w ); }
 	}
 	public Quaternion QuaternionName { get {
 			var components = _name.Split();
@@ -121,7 +121,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _name = value.x + " " + value.y + " " + value.z + " " + value.w; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.x , value.y , value.z , value.w ); }
 	}
 	public Ray RayName { get {
 			var components = _name.Split();
@@ -135,7 +135,7 @@ public class UJeli {
                     float.Parse( components[ 4 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                     float.Parse( components[ 5 ] , System.Globalization.CultureInfo.InvariantCulture ) )
 			);
-		} set { _name = value.origin.x + " " + value.origin.y + " " + value.origin.z + " " + value.direction.x + " " + value.direction.y + " " + value.direction.z; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3} {4} {5}" , value.origin.x , value.origin.y , value.origin.z , value.direction.x , value.direction.y , value.direction.z ); }
 	}
 	public Matrix4x4 MatrixName { get {
 			var components = _name.Split();
@@ -158,22 +158,22 @@ public class UJeli {
 				m33 = float.Parse( components[ 15] , System.Globalization.CultureInfo.InvariantCulture )
 			};
 		} set { _name = string.Join( " " , new string[] {
-				value.m00.ToString(),
-				value.m01.ToString(),
-				value.m02.ToString(),
-				value.m03.ToString(),
-				value.m10.ToString(),
-				value.m11.ToString(),
-				value.m12.ToString(),
-				value.m13.ToString(),
-				value.m20.ToString(),
-				value.m21.ToString(),
-				value.m22.ToString(),
-				value.m23.ToString(),
-				value.m30.ToString(),
-				value.m31.ToString(),
-				value.m32.ToString(),
-				value.m33.ToString(),
+				value.m00.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m01.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m02.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m03.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m10.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m11.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m12.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m13.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m20.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m21.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m22.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m23.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m30.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m31.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m32.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m33.ToString( System.Globalization.CultureInfo.InvariantCulture ),
 			}); }
 	}
 	public Color ColorName { get {
@@ -192,7 +192,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _name = value.r + " " + value.g + " " + value.b + " " + value.a; }
+		} set { _name = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.r , value.g , value.b , value.a ); }
 	}
 
 	// ===========================
@@ -200,19 +200,19 @@ public class UJeli {
 	// ===========================
 
 	public string	Value { get { return _value; } set { _value = value ?? string.Empty; } }
-	public int		IntValue { get { return int.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public short	ShortValue { get { return short.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public long		LongValue { get { return long.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public byte		ByteValue { get { return byte.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public sbyte	SByteValue { get { return sbyte.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
+	public int		IntValue { get { return int.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public short	ShortValue { get { return short.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public long		LongValue { get { return long.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public byte		ByteValue { get { return byte.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public sbyte	SByteValue { get { return sbyte.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public char		CharValue { get { return char.Parse( _value ); } set { _value = value.ToString(); } }
-	public uint		UIntValue { get { return uint.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public ushort	UShortValue { get { return ushort.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public ulong	ULongValue { get { return ulong.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public float	FloatValue { get { return float.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
-	public double	DoubleValue { get { return double.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
+	public uint		UIntValue { get { return uint.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public ushort	UShortValue { get { return ushort.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public ulong	ULongValue { get { return ulong.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public float	FloatValue { get { return float.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
+	public double	DoubleValue { get { return double.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public bool		BoolValue { get { return bool.Parse( _value ); } set { _value = value.ToString(); } }
-	public DateTime TimeValue { get { return DateTime.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString(); } }
+	public DateTime TimeValue { get { return DateTime.Parse( _value , System.Globalization.CultureInfo.InvariantCulture ); } set { _value = value.ToString( System.Globalization.CultureInfo.InvariantCulture ); } }
 	public Vector2	Vector2Value {
 		get {
 			var components = _value.Split();
@@ -221,7 +221,7 @@ public class UJeli {
    			    float.Parse( components[ 1 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
 		}
-		set { _value = value.x + " " + value.y; }
+		set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1}" , value.x , value.y ); }
 	}
 	public Vector3 Vector3Value {
 		get {
@@ -231,7 +231,7 @@ public class UJeli {
 			    float.Parse( components[ 1 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _value = value.x + " " + value.y + " " + value.z; }
+		} set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2}" , value.x , value.y , value.z ); }
 	}
 	public Vector4 Vector4Value { get {
 			var components = _value.Split();
@@ -241,7 +241,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _value = value.x + " " + value.y + " " + value.z + " " + value.w; }
+		} set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.x , value.y , value.z , value.w ); }
 	}
 	public Quaternion QuaternionValue { get {
 			var components = _value.Split();
@@ -251,7 +251,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-        } set { _value = value.x + " " + value.y + " " + value.z + " " + value.w; }
+        } set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.x , value.y , value.z , value.w ); }
 	}
 	public Ray RayValue { get {
 			var components = _value.Split();
@@ -265,7 +265,7 @@ public class UJeli {
                     float.Parse( components[ 4 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                     float.Parse( components[ 5 ] , System.Globalization.CultureInfo.InvariantCulture ) )
 			);
-		} set { _value = value.origin.x + " " + value.origin.y + " " + value.origin.z + " " + value.direction.x + " " + value.direction.y + " " + value.direction.z; }
+		} set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3} {4} {5}" , value.origin.x , value.origin.y , value.origin.z , value.direction.x , value.direction.y , value.direction.z ); }
 	}
 	public Matrix4x4 MatrixValue {
 		get {
@@ -289,22 +289,22 @@ public class UJeli {
 				m33 = float.Parse( components[ 15] , System.Globalization.CultureInfo.InvariantCulture )
 			};
 		} set { _value = string.Join( " " , new string[] {
-				value.m00.ToString(),
-				value.m01.ToString(),
-				value.m02.ToString(),
-				value.m03.ToString(),
-				value.m10.ToString(),
-				value.m11.ToString(),
-				value.m12.ToString(),
-				value.m13.ToString(),
-				value.m20.ToString(),
-				value.m21.ToString(),
-				value.m22.ToString(),
-				value.m23.ToString(),
-				value.m30.ToString(),
-				value.m31.ToString(),
-				value.m32.ToString(),
-				value.m33.ToString(),
+				value.m00.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m01.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m02.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m03.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m10.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m11.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m12.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m13.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m20.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m21.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m22.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m23.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m30.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m31.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m32.ToString( System.Globalization.CultureInfo.InvariantCulture ),
+				value.m33.ToString( System.Globalization.CultureInfo.InvariantCulture ),
 			}); }
 	}
 	public Color ColorValue {
@@ -324,7 +324,7 @@ public class UJeli {
 			    float.Parse( components[ 2 ] , System.Globalization.CultureInfo.InvariantCulture ) ,
                 float.Parse( components[ 3 ] , System.Globalization.CultureInfo.InvariantCulture )
 			);
-		} set { _value = value.r + " " + value.g + " " + value.b + " " + value.a; }
+		} set { _value = string.Format( System.Globalization.CultureInfo.InvariantCulture , "{0} {1} {2} {3}" , value.r , value.g , value.b , value.a ); }
 	}
 
 	// ===========================
@@ -347,6 +347,9 @@ public class UJeli {
 		// The sentinel -1 sits below any real tab count, so the first line always takes the
 		// "deeper" branch and becomes the first child of a fresh root.
 		int lasttab = -1;
+		// The tab counts of output's ancestors, the root's -1 first: a line several tabs deeper
+		// than the one before it is still only one level down.
+		var parenttabs = new Stack<int>();
 
 		// Blank lines are dropped by RemoveEmptyEntries; a line of only spaces or tabs is kept and
 		// becomes a node with that whitespace as its name.
@@ -359,26 +362,32 @@ public class UJeli {
 			var ntabs = CountTabs( line );
 
 			// if ntabs > lastab, parse children
-			if( ntabs > lasttab )
+			if( ntabs > lasttab ) {
+				parenttabs.Push( lasttab );
 				output = output.AddChild();
+			}
 			// if ntabs < lastab, go up once
 			else if( ntabs < lasttab ) {
-				// Climb one parent per missing tab; a line two tabs shallower than the previous
-				// one climbs two levels. The new node is then added as a sibling of the node
-				// reached.
+				// Climb one parent per node that sits deeper than the line. The new node is then
+				// added as a sibling of the node reached, or as its child where the line sits more
+				// tabs in than that node.
 				var lastnode = output;
 				while( ntabs < lasttab ) {
 					lastnode = lastnode.Parent;
-					--lasttab;
+					lasttab = parenttabs.Pop();
 				}
 
 				// Reaching a parentless node means the line is outdented past the first top-level
 				// node, so parsing stops there and every remaining line is ignored.
-				if( lastnode.Parent != null )
+				if( lastnode.Parent != null && lasttab < ntabs ) {
+					parenttabs.Push( lasttab );
+					output = lastnode.AddChild();
+				}
+				else if( lastnode.Parent != null )
 					output = lastnode.Parent.AddChild();
 				// Special case to return the root node
 				else
-					return output;
+					return lastnode;
 			}
 			// could be error due to a class can have only one root
 			else if( output.Parent != null )

@@ -155,6 +155,10 @@ public class Wire : MonoBehaviour
                     // along.
                     _connectedWires[0].AcceptIncomingPulse(pulse, pulseDirection, pulseTime - maxPulseTime);
                 }
+                else
+                {
+                    Destroy(pulse.gameObject);
+                }
             }
             else
             {

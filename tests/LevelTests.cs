@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -220,6 +221,29 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void TheGoalMarkerShowsWhileTheGoalIsInFrontAndComesBackAfterATurn()
+    {
+        EnterLevel("A1");
+        Image marker = HUD.Instance.GoalMarker;
+        System.Func<bool> shown = () => marker.gameObject.activeSelf && marker.enabled;
+        Assert.True(Host.RunUntil(shown, 200));
+
+        TurnHalfRound();
+        Assert.False(shown());
+        TurnHalfRound();
+
+        Assert.True(shown());
+    }
+
+    static void TurnHalfRound()
+    {
+        Host.SetAxis("Mouse X", 6f);
+        Host.Frames(6);
+        Host.SetAxis("Mouse X", 0f);
+        Host.Frame();
+    }
+
+    [Fact]
     public void TheTutorialShowsItsHintsWithTheBoundKeys()
     {
         StartToHome();
@@ -228,6 +252,8 @@ public class LevelTests : GameTest
         HUD hud = HUD.Instance;
         System.Func<string> hint = () => hud.Instructions.gameObject.activeSelf ? hud.Instructions.GetComponentInChildren<UnityEngine.UI.Text>().text : null;
         Assert.Equal("0 / 0", hud.ActionsText.text);
+        // A config applied while no hint is shown leaves the hidden hint alone.
+        Game.Instance.Config.UI.Apply();
         Host.SetAxis("Mouse X", 0.01f);
         Host.Frame();
         Host.SetAxis("Mouse X", 0f);

@@ -195,6 +195,13 @@ public class MechanismTests : GameTest
 
         Assert.Equal(Dimension.Positive, Player.Instance.GetDimension());
         Assert.Equal(0, level.Statistics.NumRiftCrossings);
+
+        // A destroyed rift takes its camera and texture with it.
+        RenderTexture texture = gate.NegativeRift.RiftCamera.targetTexture;
+        Object.Destroy(gate.gameObject);
+        Host.Frames(2);
+        Assert.True(Camera.main.transform.FindChild("rift_camera") == null);
+        Assert.True(texture == null);
     }
 
     [Fact]

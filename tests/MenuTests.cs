@@ -91,10 +91,10 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void AnOkDialogsConfirmRunsItsActionOnce()
+    public void ADialogsConfirmRunsItsOwnActionOnceAndNoneOfTheDialogBefore()
     {
         StartToHome();
-        int ok = 0;
+        int ok = 0, yes = 0, no = 0;
 
         GameMenu.Instance.ShowOKDialog("exit", () => ok++);
         Host.Frames(2);
@@ -105,6 +105,22 @@ public class MenuTests : GameTest
 
         Assert.Equal(1, ok);
         Assert.False(GameMenu.Instance.IsShowingDialog);
+
+        // An OK dialog cancelled, a yes/no dialog confirmed, then an OK dialog cancelled.
+        GameMenu.Instance.ShowOKDialog("exit", () => ok++);
+        Host.Frames(2);
+        GameMenu.Instance.CancelDialog();
+        Host.Frames(2);
+        GameMenu.Instance.ShowYesNoDialog("exit", () => yes++, () => no++);
+        Host.Frames(2);
+        GameMenu.Instance.ConfirmDialog();
+        Host.Frames(2);
+        GameMenu.Instance.ShowOKDialog("exit");
+        Host.Frames(2);
+        GameMenu.Instance.CancelDialog();
+        Host.Frames(2);
+
+        Assert.Equal(new[] { 1, 1, 0 }, new[] { ok, yes, no });
     }
 
     [Fact]

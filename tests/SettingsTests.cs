@@ -84,15 +84,37 @@ public class SettingsTests : GameTest
         Assert.True(tree["Top"]["Inner"].HasChild("flag"));
         Assert.Equal(2, tree["Top"]["next"].IntValue);
         Assert.Equal("x", tree["Second"].Value);
+
+        // A line two tabs deeper is one level down; lines outdented between levels go under the
+        // nearer one; a line outdented past the first top-level line ends the tree.
+        tree = UJeli.Parse("A\n\t\tB\n\tC\n\t\t\tD\nE\n");
+        Assert.Equal(new[] { "A", "E" }, tree.ChildNames);
+        Assert.Equal(new[] { "B", "C" }, tree["A"].ChildNames);
+        Assert.Equal(new[] { "D" }, tree["A"]["C"].ChildNames);
+        tree = UJeli.Parse("\tA\n\t\t\tB\nC\n");
+        Assert.Equal(new[] { "A" }, tree.ChildNames);
+        Assert.Equal(new[] { "B" }, tree["A"].ChildNames);
     }
 
     [Fact]
-    public void UJeliWriteThenParseGivesTheSameTree()
+    public void UJeliWriteThenParseGivesTheSameTreeInAnyCulture()
     {
         var tree = new UJeli();
         UJeli section = tree.AddChild("Section");
-        section.AddChild("Colour", new Color(0.5f, 0.25f, 1f));
-        section.AddChild("Position", new Vector3(1, 2, 3)).AddChild("Nested", "deep");
+        CultureInfo previous = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            section.AddChild("Colour", new Color(0.5f, 0.25f, 1f));
+            section.AddChild("Position", new Vector3(1, 2, 3)).AddChild("Nested", "deep");
+            section.AddChild("Scale").FloatValue = 0.5f;
+            section.AddChild("Saved").TimeValue = new System.DateTime(2026, 12, 13, 14, 30, 0);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
+
         tree.AddChild("Flag", true);
 
         UJeli parsed = UJeli.Parse(tree.ToString());
@@ -101,6 +123,8 @@ public class SettingsTests : GameTest
         Assert.Equal(new Color(0.5f, 0.25f, 1f), parsed["Section"]["Colour"].ColorValue);
         Assert.Equal(new Vector3(1, 2, 3), parsed["Section"]["Position"].Vector3Value);
         Assert.Equal("deep", parsed["Section"]["Position"]["Nested"].Value);
+        Assert.Equal(0.5f, parsed["Section"]["Scale"].FloatValue);
+        Assert.Equal(new System.DateTime(2026, 12, 13, 14, 30, 0), parsed["Section"]["Saved"].TimeValue);
         Assert.True(parsed["Flag"].BoolValue);
     }
 }
