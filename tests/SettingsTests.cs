@@ -7,23 +7,34 @@ using Xunit;
 /// </summary>
 public class SettingsTests : GameTest
 {
-    [Fact]
-    public void FirstLoadWritesTheDefaultsAndReadsThemBackInAnyCulture()
+    /// <summary>
+    /// Runs the action with the given current culture, then puts the one before back.
+    /// </summary>
+    static void InCulture(CultureInfo culture, System.Action action)
     {
-        // A culture with a comma for the decimal point, as many machines have.
         CultureInfo previous = CultureInfo.CurrentCulture;
-        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-        comma.NumberFormat.NumberDecimalSeparator = ",";
-        CultureInfo.CurrentCulture = comma;
+        CultureInfo.CurrentCulture = culture;
         try
         {
-            Driver.Start();
-            Driver.Start();
+            action();
         }
         finally
         {
             CultureInfo.CurrentCulture = previous;
         }
+    }
+
+    [Fact]
+    public void FirstLoadWritesTheDefaultsAndReadsThemBackInAnyCulture()
+    {
+        // A culture with a comma for the decimal point, as many machines have.
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        InCulture(comma, () =>
+        {
+            Driver.Start();
+            Driver.Start();
+        });
 
         Assert.Equal(0.6f, Game.Instance.Config.Audio.MusicVolume);
         Assert.Equal(0.2f, Game.Instance.Config.Controls.Gamepad.DeadZone);
@@ -101,19 +112,13 @@ public class SettingsTests : GameTest
     {
         var tree = new UJeli();
         UJeli section = tree.AddChild("Section");
-        CultureInfo previous = CultureInfo.CurrentCulture;
-        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-        try
+        InCulture(new CultureInfo("de-DE"), () =>
         {
             section.AddChild("Colour", new Color(0.5f, 0.25f, 1f));
             section.AddChild("Position", new Vector3(1, 2, 3)).AddChild("Nested", "deep");
             section.AddChild("Scale").FloatValue = 0.5f;
             section.AddChild("Saved").TimeValue = new System.DateTime(2026, 12, 13, 14, 30, 0);
-        }
-        finally
-        {
-            CultureInfo.CurrentCulture = previous;
-        }
+        });
 
         tree.AddChild("Flag", true);
 
