@@ -430,7 +430,7 @@ public class Player : MonoBehaviour
 
 		Feet.audio.volume = 1.0f;
 		Feet.audio.pitch = 1.0f;
-		Feet.audio.PlayDelayed(Mathf.Max(0.0f, _groundRayHeight - (Time.time - _lastFootstepTime)));
+		Feet.audio.PlayDelayed(Mathf.Max(0.0f, 0.2f - (Time.time - _lastFootstepTime)));
 		animation.CrossFade("player_idle");
 		_lastFootstepTime = Time.time;
 	}
@@ -458,14 +458,14 @@ public class Player : MonoBehaviour
 	void UpdateGroundInfo()
 	{
 		// Ignore raycasting if we just jumped.
-		if (Time.time - _lastJumpTime <= _groundRayHeight)
+		if (Time.time - _lastJumpTime <= 0.2f)
 		{
 			return;
 		}
 
 		// The ray starts above the feet and points down the player's own up axis. Subtracting the
-		// start height at 456 gives the distance below the feet, which is negative for surfaces
-		// above them.
+		// start height from each hit's distance gives the distance below the feet, which is
+		// negative for surfaces above them.
 		Ray ray = new Ray(transform.position + transform.up * (-_halfHeight + _currentGroundRayHeight), -transform.up);
 		// Only the player's own layer and the Default layer are probed.
 		RaycastHit[] rayHits = Physics.RaycastAll(ray, 5.0f, (1 << this.gameObject.layer) | 1);
@@ -648,7 +648,7 @@ public class Player : MonoBehaviour
 				_totalCarrySamplingTime += Time.deltaTime;
 
 				// Keeps roughly the last 0.2 s of carry samples, but always at least one.
-				while ((_totalCarrySamplingTime > _groundRayHeight && _carryPositionDeltaSamples.Count > 1))
+				while (_totalCarrySamplingTime > 0.2f && _carryPositionDeltaSamples.Count > 1)
 				{
 					_carryPositionDeltaSamples.RemoveAt(0);
 					_totalCarrySamplingTime -= _carryTimeDeltaSamples[0];
@@ -919,7 +919,7 @@ public class Player : MonoBehaviour
 				// Small angles get a larger minimum blend. For example, 1° gives at least 0.25 and
 				// 5° gives 0.05. Below 0.21° the normal is taken as is.
 				float minRate = 0.25f / angle;
-				Vector3 groundNormal = angle > _groundRayHeight + 0.01f ? Vector3.Lerp(transform.up, targetGroundNormal, Mathf.Max(minRate, Time.deltaTime * GroundAlignmentRate)) : targetGroundNormal;
+				Vector3 groundNormal = angle > 0.21f ? Vector3.Lerp(transform.up, targetGroundNormal, Mathf.Max(minRate, Time.deltaTime * GroundAlignmentRate)) : targetGroundNormal;
 				transform.rotation = Quaternion.FromToRotation(transform.up, groundNormal) * transform.rotation;
 			}
 
@@ -1012,13 +1012,13 @@ public class Player : MonoBehaviour
 	void OnCollisionEnter(Collision collision)
 	{
 		// Collisions in the first 0.2 s of a boost do not end it.
-		if (_isBoosting && _boostTime > _groundRayHeight && collision.collider != _booster.collider)
+		if (_isBoosting && _boostTime > 0.2f && collision.collider != _booster.collider)
 		{
 			StopBoosting();
 
 			// Thuds only when the contact normal is mostly sideways in local space, i.e. a wall
 			// rather than a floor.
-			if (Mathf.Abs(transform.InverseTransformDirection(collision.contacts[0].normal).y) <= _groundRayHeight)
+			if (Mathf.Abs(transform.InverseTransformDirection(collision.contacts[0].normal).y) <= 0.2f)
 			{
 				AudioSource.PlayClipAtPoint(ThudSound, collision.contacts[0].point);
 			}
