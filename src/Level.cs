@@ -209,7 +209,7 @@ public class Level : MonoBehaviour
 		{
 			// Eight levels per chapter. For example, level index 19 is chapter 2, level 3 within
 			// the chapter.
-			return _levelIndex / 8;
+			return _levelIndex / Game.NumLevelsPerChapter;
 		}
 	}
 
@@ -217,7 +217,7 @@ public class Level : MonoBehaviour
 	{
 		get
 		{
-			return _levelIndex % 8;
+			return _levelIndex % Game.NumLevelsPerChapter;
 		}
 	}
 

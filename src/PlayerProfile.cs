@@ -58,8 +58,7 @@ public class PlayerProfile
 			// level Game reports as made.
 			for ( int levelIndex = HighestCompletedLevelIndex + 1; levelIndex < Game.NumLevels; ++levelIndex )
 			{
-				var level = Game.Instance.IsLevelMade( levelIndex );
-				if ( level )
+				if ( Game.Instance.IsLevelMade( levelIndex ) )
 				{
 					return levelIndex;
 				}
@@ -86,7 +85,7 @@ public class PlayerProfile
 			}
 			
 			// Chapters are eight levels long: level index 19 is chapter 2, level 3 within it.
-			return levelIndex / 8;
+			return levelIndex / Game.NumLevelsPerChapter;
 		}
 	}
 	
@@ -103,7 +102,7 @@ public class PlayerProfile
 				return -1;
 			}
 			
-			return levelIndex % 8;
+			return levelIndex % Game.NumLevelsPerChapter;
 		}
 	}
 	
@@ -120,7 +119,7 @@ public class PlayerProfile
 				return -1;
 			}
 			
-			return levelIndex / 8;
+			return levelIndex / Game.NumLevelsPerChapter;
 		}
 	}
 	
@@ -137,7 +136,7 @@ public class PlayerProfile
 				return -1;
 			}
 			
-			return levelIndex % 8;
+			return levelIndex % Game.NumLevelsPerChapter;
 		}
 	}
 	
