@@ -10,7 +10,7 @@ public class Pulse : MonoBehaviour
 	#region Constants
 
 	/// <summary>
-	/// Units follow whatever code moves the pulse; this class does not read it.
+	/// Units per second; Wire carries a pulse at this speed times the wire's PulseSpeedFactor.
 	/// </summary>
 	public const float Speed = 11.0f;
 	public const float MinZigZagInterval = 0.01f;

@@ -128,18 +128,18 @@ public class Wire : MonoBehaviour
 
             var pulsePathLength = Vector3.Distance(transform.TransformPoint(Connections[0]),
                                                    transform.position);
-            // 11 units per second times PulseSpeedFactor is the pulse speed on every shape; a
-            // 5.5-unit path at factor 1 takes 0.5 s.
-            var maxPulseTime = pulsePathLength / (11.0f * PulseSpeedFactor);
+            // Pulse.Speed (11 units per second) times PulseSpeedFactor is the pulse speed on every
+            // shape; a 5.5-unit path at factor 1 takes 0.5 s.
+            var maxPulseTime = pulsePathLength / (Pulse.Speed * PulseSpeedFactor);
             while (pulseTime < maxPulseTime)
             {
                 if (localPulseDirection == Vector3.forward)
                 {
-                    pulse.transform.position = transform.position + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.position + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
                 else
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
 
                 pulseTime += Time.deltaTime;
@@ -182,16 +182,16 @@ public class Wire : MonoBehaviour
         {
             var pulsePathLength = Vector3.Distance(transform.TransformPoint(Connections[0]),
                                                    transform.TransformPoint(Connections[1]));
-            var maxPulseTime = pulsePathLength / (11.0f * PulseSpeedFactor);
+            var maxPulseTime = pulsePathLength / (Pulse.Speed * PulseSpeedFactor);
             while (pulseTime < maxPulseTime)
             {
                 if (localPulseDirection == Vector3.forward)
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
                 else
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[1]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[1]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
                 
                 pulseTime += Time.deltaTime;
@@ -258,20 +258,20 @@ public class Wire : MonoBehaviour
             // Both halves of the split use the distance from connection 0 to the centre, so all
             // three arms must be the same length.
             var distanceToCenter = Vector3.Distance(transform.TransformPoint(Connections[0]), transform.position);
-            var maxPulseTime = distanceToCenter / (11.0f * PulseSpeedFactor);
+            var maxPulseTime = distanceToCenter / (Pulse.Speed * PulseSpeedFactor);
             while (pulseTime < maxPulseTime)
             {
                 if (localPulseDirection == Vector3.forward)
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[0]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
                 else if (localPulseDirection == Vector3.right)
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[1]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[1]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
                 else if (localPulseDirection == Vector3.left)
                 {
-                    pulse.transform.position = transform.TransformPoint(Connections[2]) + transform.TransformDirection(localPulseDirection) * pulseTime * (11.0f * PulseSpeedFactor);
+                    pulse.transform.position = transform.TransformPoint(Connections[2]) + transform.TransformDirection(localPulseDirection) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 }
 
                 pulseTime += Time.deltaTime;
@@ -301,8 +301,8 @@ public class Wire : MonoBehaviour
 
             while (pulseTime < maxPulseTime)
             {
-                childPulse1.transform.position = transform.position + transform.TransformDirection(localChildDirections[0]) * pulseTime * (11.0f * PulseSpeedFactor);
-                childPulse2.transform.position = transform.position + transform.TransformDirection(localChildDirections[1]) * pulseTime * (11.0f * PulseSpeedFactor);
+                childPulse1.transform.position = transform.position + transform.TransformDirection(localChildDirections[0]) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
+                childPulse2.transform.position = transform.position + transform.TransformDirection(localChildDirections[1]) * pulseTime * (Pulse.Speed * PulseSpeedFactor);
                 pulseTime += Time.deltaTime;
                 yield return null;
             }
@@ -332,7 +332,7 @@ public class Wire : MonoBehaviour
             // A turn or slope is a quarter circle whose radius is the distance from connection 0
             // to the centre.
             var pulsePathLength = radius * (Mathf.PI / 2.0f);
-            var maxPulseTime = pulsePathLength / (11.0f * PulseSpeedFactor);
+            var maxPulseTime = pulsePathLength / (Pulse.Speed * PulseSpeedFactor);
             while (pulseTime < maxPulseTime)
             {
                 float theta = 0.0f;
@@ -385,7 +385,7 @@ public class Wire : MonoBehaviour
             var radius = Vector3.Distance(transform.TransformPoint(Connections[0]),
                                           transform.position);
             var pulsePathLength = radius * (Mathf.PI / 2.0f);
-            var maxPulseTime = pulsePathLength / (11.0f * PulseSpeedFactor);
+            var maxPulseTime = pulsePathLength / (Pulse.Speed * PulseSpeedFactor);
             while (pulseTime < maxPulseTime)
             {
                 float theta = 0.0f;
