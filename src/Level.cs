@@ -321,7 +321,7 @@ public class Level : MonoBehaviour
 
 		_player = _spawn.SpawnPlayer();
 
-		if((LevelCamera.Instance as LevelCamera) != null)
+		if(LevelCamera.Instance != null)
 			LevelCamera.Instance.enabled = true;
 
 		_respawnInfo.PlayerPosition = _player.transform.position;
@@ -672,7 +672,7 @@ public class Level : MonoBehaviour
 
 		// Adjust the depths of the cameras
 		for(int i = 0; i < _rifts.Length; i++)
-			_rifts[i].RiftCamera.depth = (float)i;
+			_rifts[i].RiftCamera.depth = i;
 	}
 
 	void UpdateRiftCrossers()
@@ -872,7 +872,7 @@ public class Level : MonoBehaviour
 	static int CompareRifts(Rift a, Rift b)
 	{
 		// Negated compare, so the sort is descending. For example, distances 9 and 4 sort as 9, 4.
-		return -a.SquareDistanceToCamera.CompareTo(b.SquareDistanceToCamera);
+		return -a.DistanceToCamera.CompareTo(b.DistanceToCamera);
 	}
 	#endregion
 	#endregion

@@ -39,14 +39,11 @@ public class Rift : MonoBehaviour
 		}
 	}
 	
-	/// <summary>
-	/// Holds the plain distance, not the square, despite the name.
-	/// </summary>
-	public float SquareDistanceToCamera
+	public float DistanceToCamera
 	{
 		get
 		{
-			return _sqrDistToCamera;
+			return _distToCamera;
 		}
 	}
 	
@@ -58,7 +55,7 @@ public class Rift : MonoBehaviour
 	private Camera                              _riftCamera;
     private HashSet<RiftCrosser>                _potentialCrossers;
     private bool                                _isVisible;
-	private float								_sqrDistToCamera;
+	private float								_distToCamera;
 	/// <summary>
 	/// Keeps the first LateUpdate from toggling camera and renderer visibility.
 	/// </summary>
@@ -105,7 +102,7 @@ public class Rift : MonoBehaviour
 		
 		// The rift shows neutral layers plus the layer of the dimension opposite to the rift's
 		// own.
-		_riftCamera.cullingMask = ( int )LevelCamera.Instance.NeutralCullingMask
+		_riftCamera.cullingMask = LevelCamera.Instance.NeutralCullingMask
 			| ( 1 << DimensionUtils.DimensionToLayer( DimensionUtils.GetOppositeDimension( DimensionUtils.GetDimension( this ) ) ) );
 		
 		// The background takes the colour of the other dimension so empty space through the rift
@@ -274,8 +271,8 @@ public class Rift : MonoBehaviour
 			renderer.enabled = _riftCamera.enabled;
 		}
 		
-		// Stores the plain distance; CompareTo uses it to sort rifts farthest first.
-		_sqrDistToCamera = dist.magnitude;
+		// Stores the distance; CompareTo uses it to sort rifts farthest first.
+		_distToCamera = dist.magnitude;
 		
 		if ( _riftCamera.enabled )
 		{
@@ -323,7 +320,7 @@ public class Rift : MonoBehaviour
 	{
 		// Compares in reverse, so sorting orders rifts from farthest to nearest; other must be a
 		// Rift.
-		return ( other as Rift )._sqrDistToCamera.CompareTo( _sqrDistToCamera );
+		return ( other as Rift )._distToCamera.CompareTo( _distToCamera );
 	}
 	
 	#endregion
