@@ -4,7 +4,7 @@
 public class GameConfig
 {
     /// <summary>
-    /// TheGameConfig's video configuration.
+    /// The GameConfig's video configuration.
     /// </summary>
     public GameVideoConfig Video = new GameVideoConfig();
 
@@ -49,104 +49,104 @@ public class GameConfig
                 // Any missing key or unparsable value jumps to the catch. Fields assigned before
                 // that point keep the loaded values, the rest keep their defaults, and the file is
                 // rewritten from that mix.
-                var games = UJeli.Load(configPath);
+                var file = UJeli.Load(configPath);
 
                 // Video
-                var videoGames = games["Video"];
+                var videoNode = file["Video"];
 
                 // Resolution
-                var resolutionGames = videoGames["Resolution"];
-                this.Video.Resolution.width = resolutionGames["Width"].IntValue;
-                this.Video.Resolution.height = resolutionGames["Height"].IntValue;
-                this.Video.Resolution.refreshRate = resolutionGames["RefreshRate"].IntValue;
+                var resolutionNode = videoNode["Resolution"];
+                this.Video.Resolution.width = resolutionNode["Width"].IntValue;
+                this.Video.Resolution.height = resolutionNode["Height"].IntValue;
+                this.Video.Resolution.refreshRate = resolutionNode["RefreshRate"].IntValue;
 
                 // Full screen
-                this.Video.FullScreen = videoGames["FullScreen"].BoolValue;
+                this.Video.FullScreen = videoNode["FullScreen"].BoolValue;
 
                 // Advanced
-                var advancedVideoGames = videoGames["Advanced"];
+                var advancedVideoNode = videoNode["Advanced"];
 
-                this.Video.Advanced.Antialiasing = advancedVideoGames["Antialiasing"].IntValue;
-                this.Video.Advanced.VerticalSync = advancedVideoGames["VerticalSync"].BoolValue;
-                this.Video.Advanced.Soften = advancedVideoGames["Soften"].BoolValue;
-                this.Video.Advanced.Vignette = advancedVideoGames["Vignette"].BoolValue;
-                this.Video.Advanced.BlurEdges = advancedVideoGames["BlurEdges"].BoolValue;
-                this.Video.Advanced.ColorSchemeIndex = advancedVideoGames["ColorSchemeIndex"].IntValue;
+                this.Video.Advanced.Antialiasing = advancedVideoNode["Antialiasing"].IntValue;
+                this.Video.Advanced.VerticalSync = advancedVideoNode["VerticalSync"].BoolValue;
+                this.Video.Advanced.Soften = advancedVideoNode["Soften"].BoolValue;
+                this.Video.Advanced.Vignette = advancedVideoNode["Vignette"].BoolValue;
+                this.Video.Advanced.BlurEdges = advancedVideoNode["BlurEdges"].BoolValue;
+                this.Video.Advanced.ColorSchemeIndex = advancedVideoNode["ColorSchemeIndex"].IntValue;
 
                 // FieldOfView, DeadZone, ShowActions and Speedrunner are optional. When absent,
                 // their defaults stay, so files lacking them still load. Every other key is
                 // required.
-                if (advancedVideoGames.HasChild("FieldOfView"))
+                if (advancedVideoNode.HasChild("FieldOfView"))
                 {
-                    this.Video.Advanced.FieldOfView = advancedVideoGames["FieldOfView"].FloatValue;
+                    this.Video.Advanced.FieldOfView = advancedVideoNode["FieldOfView"].FloatValue;
                 }
 
 
                 // Audio
-                var audioGames = games["Audio"];
+                var audioNode = file["Audio"];
                 // MasterVolume later goes straight to AudioListener.volume. MusicVolume reaches
                 // objects only through the audio broadcast.
-                this.Audio.MasterVolume = audioGames["MasterVolume"].FloatValue;
-                this.Audio.MusicVolume = audioGames["MusicVolume"].FloatValue;
+                this.Audio.MasterVolume = audioNode["MasterVolume"].FloatValue;
+                this.Audio.MusicVolume = audioNode["MusicVolume"].FloatValue;
 
                 // Controls
-                var controlsGames = games["Controls"];
+                var controlsNode = file["Controls"];
 
                 // KeyboardMouse
-                var keyboardMouseGames = controlsGames["KeyboardMouse"];
+                var keyboardMouseNode = controlsNode["KeyboardMouse"];
 
-                this.Controls.KeyboardMouse.MoveForward = keyboardMouseGames["MoveForward"].Value;
-                this.Controls.KeyboardMouse.MoveBack = keyboardMouseGames["MoveBack"].Value;
-                this.Controls.KeyboardMouse.MoveLeft = keyboardMouseGames["MoveLeft"].Value;
-                this.Controls.KeyboardMouse.MoveRight = keyboardMouseGames["MoveRight"].Value;
-                this.Controls.KeyboardMouse.Jump = keyboardMouseGames["Jump"].Value;
-                this.Controls.KeyboardMouse.Use = keyboardMouseGames["Use"].Value;
-                this.Controls.KeyboardMouse.LookSensitivity = keyboardMouseGames["LookSensitivity"].FloatValue;
-                this.Controls.KeyboardMouse.InvertLookY = keyboardMouseGames["InvertLookY"].BoolValue;
+                this.Controls.KeyboardMouse.MoveForward = keyboardMouseNode["MoveForward"].Value;
+                this.Controls.KeyboardMouse.MoveBack = keyboardMouseNode["MoveBack"].Value;
+                this.Controls.KeyboardMouse.MoveLeft = keyboardMouseNode["MoveLeft"].Value;
+                this.Controls.KeyboardMouse.MoveRight = keyboardMouseNode["MoveRight"].Value;
+                this.Controls.KeyboardMouse.Jump = keyboardMouseNode["Jump"].Value;
+                this.Controls.KeyboardMouse.Use = keyboardMouseNode["Use"].Value;
+                this.Controls.KeyboardMouse.LookSensitivity = keyboardMouseNode["LookSensitivity"].FloatValue;
+                this.Controls.KeyboardMouse.InvertLookY = keyboardMouseNode["InvertLookY"].BoolValue;
 
                 // Gamepad
-                var gamepadGames = controlsGames["Gamepad"];
+                var gamepadNode = controlsNode["Gamepad"];
 
                 // Axis bindings are stored as an axis index followed by '+' or '-', and read back
                 // with GamepadAxisBinding.Parse.
-                this.Controls.Gamepad.MoveForward = GamepadAxisBinding.Parse(gamepadGames["MoveForward"].Value);
-                this.Controls.Gamepad.MoveBack = GamepadAxisBinding.Parse(gamepadGames["MoveBack"].Value);
-                this.Controls.Gamepad.MoveRight = GamepadAxisBinding.Parse(gamepadGames["MoveRight"].Value);
-                this.Controls.Gamepad.MoveLeft = GamepadAxisBinding.Parse(gamepadGames["MoveLeft"].Value);
-                this.Controls.Gamepad.LookUp = GamepadAxisBinding.Parse(gamepadGames["LookUp"].Value);
-                this.Controls.Gamepad.LookDown = GamepadAxisBinding.Parse(gamepadGames["LookDown"].Value);
-                this.Controls.Gamepad.LookRight = GamepadAxisBinding.Parse(gamepadGames["LookRight"].Value);
-                this.Controls.Gamepad.LookLeft = GamepadAxisBinding.Parse(gamepadGames["LookLeft"].Value);
-                this.Controls.Gamepad.Jump = gamepadGames["Jump"].Value;
-                this.Controls.Gamepad.Use = gamepadGames["Use"].Value;
-                this.Controls.Gamepad.Pause = gamepadGames["Pause"].Value;
-                this.Controls.Gamepad.LookSensitivity = gamepadGames["LookSensitivity"].FloatValue;
+                this.Controls.Gamepad.MoveForward = GamepadAxisBinding.Parse(gamepadNode["MoveForward"].Value);
+                this.Controls.Gamepad.MoveBack = GamepadAxisBinding.Parse(gamepadNode["MoveBack"].Value);
+                this.Controls.Gamepad.MoveRight = GamepadAxisBinding.Parse(gamepadNode["MoveRight"].Value);
+                this.Controls.Gamepad.MoveLeft = GamepadAxisBinding.Parse(gamepadNode["MoveLeft"].Value);
+                this.Controls.Gamepad.LookUp = GamepadAxisBinding.Parse(gamepadNode["LookUp"].Value);
+                this.Controls.Gamepad.LookDown = GamepadAxisBinding.Parse(gamepadNode["LookDown"].Value);
+                this.Controls.Gamepad.LookRight = GamepadAxisBinding.Parse(gamepadNode["LookRight"].Value);
+                this.Controls.Gamepad.LookLeft = GamepadAxisBinding.Parse(gamepadNode["LookLeft"].Value);
+                this.Controls.Gamepad.Jump = gamepadNode["Jump"].Value;
+                this.Controls.Gamepad.Use = gamepadNode["Use"].Value;
+                this.Controls.Gamepad.Pause = gamepadNode["Pause"].Value;
+                this.Controls.Gamepad.LookSensitivity = gamepadNode["LookSensitivity"].FloatValue;
 
-                if (gamepadGames.HasChild("DeadZone"))
+                if (gamepadNode.HasChild("DeadZone"))
                 {
-                    this.Controls.Gamepad.DeadZone = gamepadGames["DeadZone"].FloatValue;
+                    this.Controls.Gamepad.DeadZone = gamepadNode["DeadZone"].FloatValue;
                 }
 
                 // Gameplay
-                var gameplayGames = games["Gameplay"];
+                var gameplayNode = file["Gameplay"];
 
-                this.Gameplay.HeadBobbing = gameplayGames["HeadBobbing"].BoolValue;
-                this.Gameplay.AutoJump = gameplayGames["AutoJump"].BoolValue;
+                this.Gameplay.HeadBobbing = gameplayNode["HeadBobbing"].BoolValue;
+                this.Gameplay.AutoJump = gameplayNode["AutoJump"].BoolValue;
 
-                if (gameplayGames.HasChild("ShowActions"))
+                if (gameplayNode.HasChild("ShowActions"))
                 {
-                    this.Gameplay.ShowActions = gameplayGames["ShowActions"].BoolValue;
+                    this.Gameplay.ShowActions = gameplayNode["ShowActions"].BoolValue;
                 }
 
-                if (gameplayGames.HasChild("Speedrunner"))
+                if (gameplayNode.HasChild("Speedrunner"))
                 {
-                    this.Gameplay.Speedrunner = gameplayGames["Speedrunner"].BoolValue;
+                    this.Gameplay.Speedrunner = gameplayNode["Speedrunner"].BoolValue;
                 }
 
                 // UI
-                var uiGames = games["UI"];
+                var uiNode = file["UI"];
 
-                this.UI.Language = uiGames["Language"].Value;
+                this.UI.Language = uiNode["Language"].Value;
             }
             catch
             {
@@ -172,82 +172,82 @@ public class GameConfig
         var file = new UJeli();
 
         // Video
-        var videoGames = file.AddChild("Video");
+        var videoNode = file.AddChild("Video");
 
         //   - Resolution
-        var resolutionGames = videoGames.AddChild("Resolution");
+        var resolutionNode = videoNode.AddChild("Resolution");
         // Resolution is a Unity struct, so its three fields are written separately and reassembled
         // in Load.
-        resolutionGames.AddChild("Width", this.Video.Resolution.width);
-        resolutionGames.AddChild("Height", this.Video.Resolution.height);
-        resolutionGames.AddChild("RefreshRate", this.Video.Resolution.refreshRate);
+        resolutionNode.AddChild("Width", this.Video.Resolution.width);
+        resolutionNode.AddChild("Height", this.Video.Resolution.height);
+        resolutionNode.AddChild("RefreshRate", this.Video.Resolution.refreshRate);
 
         // - Full Screen
-        videoGames.AddChild("FullScreen", this.Video.FullScreen);
+        videoNode.AddChild("FullScreen", this.Video.FullScreen);
 
         //   - Advanced
-        var advancedVideoGames = videoGames.AddChild("Advanced");
+        var advancedVideoNode = videoNode.AddChild("Advanced");
 
-        advancedVideoGames.AddChild("Antialiasing", this.Video.Advanced.Antialiasing);
-        advancedVideoGames.AddChild("VerticalSync", this.Video.Advanced.VerticalSync);
-        advancedVideoGames.AddChild("Soften", this.Video.Advanced.Soften);
-        advancedVideoGames.AddChild("Vignette", this.Video.Advanced.Vignette);
-        advancedVideoGames.AddChild("BlurEdges", this.Video.Advanced.BlurEdges);
-        advancedVideoGames.AddChild("ColorSchemeIndex", this.Video.Advanced.ColorSchemeIndex);
-        advancedVideoGames.AddChild("FieldOfView", this.Video.Advanced.FieldOfView);
+        advancedVideoNode.AddChild("Antialiasing", this.Video.Advanced.Antialiasing);
+        advancedVideoNode.AddChild("VerticalSync", this.Video.Advanced.VerticalSync);
+        advancedVideoNode.AddChild("Soften", this.Video.Advanced.Soften);
+        advancedVideoNode.AddChild("Vignette", this.Video.Advanced.Vignette);
+        advancedVideoNode.AddChild("BlurEdges", this.Video.Advanced.BlurEdges);
+        advancedVideoNode.AddChild("ColorSchemeIndex", this.Video.Advanced.ColorSchemeIndex);
+        advancedVideoNode.AddChild("FieldOfView", this.Video.Advanced.FieldOfView);
 
         // Audio
-        var audioGames = file.AddChild("Audio");
+        var audioNode = file.AddChild("Audio");
 
-        audioGames.AddChild("MasterVolume", this.Audio.MasterVolume);
-        audioGames.AddChild("MusicVolume", this.Audio.MusicVolume);
+        audioNode.AddChild("MasterVolume", this.Audio.MasterVolume);
+        audioNode.AddChild("MusicVolume", this.Audio.MusicVolume);
 
         // Controls
-        var controlsGames = file.AddChild("Controls");
+        var controlsNode = file.AddChild("Controls");
 
         //   - KeyboardMouse
-        var keyboardMouseGames = controlsGames.AddChild("KeyboardMouse");
+        var keyboardMouseNode = controlsNode.AddChild("KeyboardMouse");
 
-        keyboardMouseGames.AddChild("MoveForward", this.Controls.KeyboardMouse.MoveForward);
-        keyboardMouseGames.AddChild("MoveBack", this.Controls.KeyboardMouse.MoveBack);
-        keyboardMouseGames.AddChild("MoveLeft", this.Controls.KeyboardMouse.MoveLeft);
-        keyboardMouseGames.AddChild("MoveRight", this.Controls.KeyboardMouse.MoveRight);
-        keyboardMouseGames.AddChild("Jump", this.Controls.KeyboardMouse.Jump);
-        keyboardMouseGames.AddChild("Use", this.Controls.KeyboardMouse.Use);
-        keyboardMouseGames.AddChild("LookSensitivity", this.Controls.KeyboardMouse.LookSensitivity);
-        keyboardMouseGames.AddChild("InvertLookY", this.Controls.KeyboardMouse.InvertLookY);
+        keyboardMouseNode.AddChild("MoveForward", this.Controls.KeyboardMouse.MoveForward);
+        keyboardMouseNode.AddChild("MoveBack", this.Controls.KeyboardMouse.MoveBack);
+        keyboardMouseNode.AddChild("MoveLeft", this.Controls.KeyboardMouse.MoveLeft);
+        keyboardMouseNode.AddChild("MoveRight", this.Controls.KeyboardMouse.MoveRight);
+        keyboardMouseNode.AddChild("Jump", this.Controls.KeyboardMouse.Jump);
+        keyboardMouseNode.AddChild("Use", this.Controls.KeyboardMouse.Use);
+        keyboardMouseNode.AddChild("LookSensitivity", this.Controls.KeyboardMouse.LookSensitivity);
+        keyboardMouseNode.AddChild("InvertLookY", this.Controls.KeyboardMouse.InvertLookY);
 
         //   - Gamepad
-        var gamepadGames = controlsGames.AddChild("Gamepad");
+        var gamepadNode = controlsNode.AddChild("Gamepad");
 
         // Load parses these back with GamepadAxisBinding.Parse, so the stored text must take the
         // index-plus-sign form that ToString produces.
-        gamepadGames.AddChild("MoveForward", this.Controls.Gamepad.MoveForward);
-        gamepadGames.AddChild("MoveBack", this.Controls.Gamepad.MoveBack);
-        gamepadGames.AddChild("MoveLeft", this.Controls.Gamepad.MoveLeft);
-        gamepadGames.AddChild("MoveRight", this.Controls.Gamepad.MoveRight);
-        gamepadGames.AddChild("LookUp", this.Controls.Gamepad.LookUp);
-        gamepadGames.AddChild("LookDown", this.Controls.Gamepad.LookDown);
-        gamepadGames.AddChild("LookLeft", this.Controls.Gamepad.LookLeft);
-        gamepadGames.AddChild("LookRight", this.Controls.Gamepad.LookRight);
-        gamepadGames.AddChild("Jump", this.Controls.Gamepad.Jump);
-        gamepadGames.AddChild("Use", this.Controls.Gamepad.Use);
-        gamepadGames.AddChild("Pause", this.Controls.Gamepad.Pause);
-        gamepadGames.AddChild("LookSensitivity", this.Controls.Gamepad.LookSensitivity);
-        gamepadGames.AddChild("DeadZone", this.Controls.Gamepad.DeadZone);
+        gamepadNode.AddChild("MoveForward", this.Controls.Gamepad.MoveForward);
+        gamepadNode.AddChild("MoveBack", this.Controls.Gamepad.MoveBack);
+        gamepadNode.AddChild("MoveLeft", this.Controls.Gamepad.MoveLeft);
+        gamepadNode.AddChild("MoveRight", this.Controls.Gamepad.MoveRight);
+        gamepadNode.AddChild("LookUp", this.Controls.Gamepad.LookUp);
+        gamepadNode.AddChild("LookDown", this.Controls.Gamepad.LookDown);
+        gamepadNode.AddChild("LookLeft", this.Controls.Gamepad.LookLeft);
+        gamepadNode.AddChild("LookRight", this.Controls.Gamepad.LookRight);
+        gamepadNode.AddChild("Jump", this.Controls.Gamepad.Jump);
+        gamepadNode.AddChild("Use", this.Controls.Gamepad.Use);
+        gamepadNode.AddChild("Pause", this.Controls.Gamepad.Pause);
+        gamepadNode.AddChild("LookSensitivity", this.Controls.Gamepad.LookSensitivity);
+        gamepadNode.AddChild("DeadZone", this.Controls.Gamepad.DeadZone);
 
         // Gameplay
-        var gameplayGames = file.AddChild("Gameplay");
+        var gameplayNode = file.AddChild("Gameplay");
 
-        gameplayGames.AddChild("HeadBobbing", this.Gameplay.HeadBobbing);
-        gameplayGames.AddChild("AutoJump", this.Gameplay.AutoJump);
-        gameplayGames.AddChild("ShowActions", this.Gameplay.ShowActions);
-        gameplayGames.AddChild("Speedrunner", this.Gameplay.Speedrunner);
+        gameplayNode.AddChild("HeadBobbing", this.Gameplay.HeadBobbing);
+        gameplayNode.AddChild("AutoJump", this.Gameplay.AutoJump);
+        gameplayNode.AddChild("ShowActions", this.Gameplay.ShowActions);
+        gameplayNode.AddChild("Speedrunner", this.Gameplay.Speedrunner);
 
         // UI
-        var uiGames = file.AddChild("UI");
+        var uiNode = file.AddChild("UI");
 
-        uiGames.AddChild("Language",this.UI.Language);
+        uiNode.AddChild("Language",this.UI.Language);
 
         // Save the file.
         file.Save(configPath);

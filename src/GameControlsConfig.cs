@@ -9,7 +9,7 @@ public class GameControlsConfig
     public GameKeyboardMouseConfig KeyboardMouse = new GameKeyboardMouseConfig();
 
     /// <summary>
-    /// The configuraiton for the gamepad.
+    /// The configuration for the gamepad.
     /// </summary>
     public GameGamepadConfig Gamepad = new GameGamepadConfig();
 }

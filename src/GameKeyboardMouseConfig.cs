@@ -31,7 +31,7 @@ public class GameKeyboardMouseConfig
     public string Jump;
 
     /// <summary>
-    /// Gets or sets the key assigned to use (interact wit the world).
+    /// Gets or sets the key assigned to use (interact with the world).
     /// </summary>
     public string Use;
 
