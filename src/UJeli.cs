@@ -422,11 +422,10 @@ public class UJeli {
 
 	// Read from file to tree
 	public static UJeli Load( string fileName ) {
-		var path = fileName;
-		if(File.Exists( path )) {
+		if(File.Exists( fileName )) {
 			// The reader is closed by hand, so an exception in ReadToEnd leaves the file handle
 			// open until collection.
-			StreamReader reader = new StreamReader( path );
+			StreamReader reader = new StreamReader( fileName );
 			string content = reader.ReadToEnd();
 			reader.Close();
 			return Parse( content );
@@ -718,9 +717,9 @@ public class UJeli {
 	public void Save( string fileName ) {
  		// Creates the missing parent directory first, since WriteAllText does not create
  		// directories.
- 		var FileInfo = Directory.GetParent( fileName ).FullName;
- 		if( !Directory.Exists(FileInfo) )
- 			Directory.CreateDirectory(FileInfo);
+ 		var directoryPath = Directory.GetParent( fileName ).FullName;
+ 		if( !Directory.Exists(directoryPath) )
+ 			Directory.CreateDirectory(directoryPath);
 		File.WriteAllText( fileName , ToString() );
 	}
 
