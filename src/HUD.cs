@@ -188,34 +188,34 @@ public class HUD : MonoBehaviour
         _instructionsKey = instructionsKey;
         RefreshInstructions();
 
-        RectTransform intructionsTransform = Instructions.GetComponent<RectTransform>();
-        float progress = intructionsTransform.localScale.x;
+        RectTransform instructionsTransform = Instructions.GetComponent<RectTransform>();
+        float progress = instructionsTransform.localScale.x;
 
         while (progress < 1.0f)
         {
-            intructionsTransform.localScale = new Vector3(progress, 1, 1);
+            instructionsTransform.localScale = new Vector3(progress, 1, 1);
             progress = Mathf.Clamp01(progress + Time.deltaTime * 10);
 
             yield return null;
         }
 
-        intructionsTransform.localScale = Vector3.one;
+        instructionsTransform.localScale = Vector3.one;
     }
 
     private IEnumerator HideInstructionsAsync()
     {
-        RectTransform intructionsTransform = Instructions.GetComponent<RectTransform>();
-        float progress = 1 - intructionsTransform.localScale.x;
+        RectTransform instructionsTransform = Instructions.GetComponent<RectTransform>();
+        float progress = 1 - instructionsTransform.localScale.x;
 
         while (progress < 1.0f)
         {
-            intructionsTransform.localScale = new Vector3(1 - progress, 1, 1);
+            instructionsTransform.localScale = new Vector3(1 - progress, 1, 1);
             progress = Mathf.Clamp01(progress + Time.deltaTime * 10);
 
             yield return null;
         }
 
-        intructionsTransform.localScale = Vector3.zero;
+        instructionsTransform.localScale = Vector3.zero;
         Instructions.gameObject.SetActive(false);
     }
 
@@ -382,7 +382,7 @@ public class HUD : MonoBehaviour
 
             // A point behind the camera still projects to a mirrored screen position, so the
             // marker is hidden instead.
-            bool inFront = Vector3.Dot(goal.position - _uiCamera.transform.position, _uiCamera.transform.forward) > 0? true: false;
+            bool inFront = Vector3.Dot(goal.position - _uiCamera.transform.position, _uiCamera.transform.forward) > 0;
 
             if (inFront)
             {

@@ -194,7 +194,7 @@ public class Wiper : MonoBehaviour
     {
         // Corrects for screen aspect so the falloff pattern stays round; with 9 rows, 16 columns
         // and a 16:9 screen this is 1.
-        var fov = 1.0f * _numTileRows / _numTileColumns * Screen.width / Screen.height;
+        var aspectCorrection = 1.0f * _numTileRows / _numTileColumns * Screen.width / Screen.height;
 
         if (_tileBorders != null)
         {
@@ -207,7 +207,7 @@ public class Wiper : MonoBehaviour
 
                     // Maps each tile to about -0.5..0.5 around the screen centre; one row or
                     // column divides by zero.
-                    var x = (1.0f * col / (_numTileColumns - 1) - 0.5f) / fov;
+                    var x = (1.0f * col / (_numTileColumns - 1) - 0.5f) / aspectCorrection;
                     var y = 1.0f * row / (_numTileRows - 1) - 0.5f;
                     var v = new Vector2(x, y);
                     var r = v.magnitude;
