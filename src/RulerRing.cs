@@ -178,16 +178,16 @@ public class RulerRing : MonoBehaviour
 		{
 			var index = _numRingVertices + ( i * 4 );
 			var angle = ( ( float )i / ( float )Ruler.NumTickers ) * 360.0f;
-			var theta = Quaternion.AngleAxis( -angle, transform.up ) * transform.right;
+			var tickerDirection = Quaternion.AngleAxis( -angle, transform.up ) * transform.right;
 
 			// skip tickers whose direction is axis-aligned
-			if ( theta == VectorUtils.GetIntegerCopy( theta ) )
+			if ( tickerDirection == VectorUtils.GetIntegerCopy( tickerDirection ) )
 			{
 				continue;
 			}
 
 			// get ticker distance from bump direction
-			var dist = Vector3.Angle( theta, relativeBumpDirection );
+			var dist = Vector3.Angle( tickerDirection, relativeBumpDirection );
 	
 			// evaluate ticker height with current bump distance
 			var height = EvaluateTickerHeight( dist ) / 2.0f;
